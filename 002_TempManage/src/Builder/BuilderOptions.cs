@@ -1,0 +1,12 @@
+namespace TempManage.Builder
+{
+    public  class BuilderOptions
+    {
+        public bool IsShowDataList { get; set; }
+
+        public BuilderOptions()
+        {
+            IsShowDataList = true;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+namespace TempManage.Model
+{
+	public enum DataType { Normal = 0, Mark = 1, Alarm_H = 2, Alarm_L = 3, MarkAlarm = 4 }
+
+	public enum DeviceType
+	{
+		Unknown, TempU03, TempU04,
+		TempU06L60,
+		TempU06L80, TempU06L100, TempU06L200,
+		TempU08, TempU08B,
+		TempU07,
+		TempU07B,
+		TempU02,
+		TempU05,
+		TempU09,
+		TempU07L100, TempU07TH,
+		TempU02A_N,
+		VELTEVEX801_L40,
+		TempU12
+	}
+
+	public enum LogType { Unknown = 0, System = 1, FDA = 2 }
+
+	/// <summary>
+	/// Audit Trail 작업 Type
+	/// </summary>
+	public enum OP
+	{
+		Unknown = 0, Login, Logout, UserAdd, UserEdit, UserLocked, UserUnlock, UpdatePassword, EndorsementAdd, EndorsementAssign, EndorsementEdit, EndorsementDelete, PermissionUpdate, SecurityUpdate, UserRoleUpdate, Upgrade,
+		System, DeviceConfig, DeviceData, DataExport, DataDelete, NoteEdit, SystemSettingUpdate, DataEndorsement, DataImport
+	}
+
+	/// <summary>
+	/// 사용자 유형
+	/// </summary>
+	public enum UserType { Administrator = 0, User = 1 }
+
+	/// <summary>
+	/// 사용자 권한
+	/// </summary>
+	public enum UserPermissions { ALL = 0, ReadOnly, ReadWrite, Endorsement, Delete, AuditTrail }
+
+}

@@ -1,0 +1,38 @@
+using TempManage.Utils;
+using System;
+
+namespace TempManage.Model
+{
+    /// <summary>
+    /// 表 SystemLog 的业务类
+    /// </summary>
+    public class SystemLog
+    {
+        /// <summary>自增ID</summary>
+        public Int32 ID { get; set; }
+        /// <summary>用户ID</summary>
+        public Int32 UserID { get; set; }
+        /// <summary>报告ID</summary>
+        public Int32 ReportID { get; set; }
+        /// <summary>日志类型</summary>
+        public LogType SystemLogType { get; set; }
+        /// <summary>操作</summary>
+        public OP Operate { get; set; }
+        /// <summary>操作描述</summary>
+        public string Details { get; set; }
+        /// <summary>创建时间</summary>
+        public Int64 CreateTime { get; set; }
+        /// <summary>是否删除. 0:否 1:是</summary>
+        public Int32 IsDelete { get; set; }
+
+        /// <summary>
+        /// 实例化
+        /// </summary>
+        public SystemLog()
+        {
+            this.ID = 0;// 自增ID
+            this.CreateTime = DateTimeUtil.GetTimestamp(DateTime.Now);
+            this.IsDelete = 0;// 是否删除. 0:否 1:是
+        }
+    }
+}

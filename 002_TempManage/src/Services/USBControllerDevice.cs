@@ -1,0 +1,13 @@
+using System.Management;
+using System.Windows;
+
+using TempManage.Utils;
+
+namespace TempManage.Services
+{
+	public struct USBControllerDevice
+	{
+		public string Antecedent;
+		public string Dependent;
+	}
+}

@@ -1,0 +1,4 @@
+namespace TempManage.Utils
+{
+	public enum LogFile { Info = 0, Warning, Debug, Error }
+}
