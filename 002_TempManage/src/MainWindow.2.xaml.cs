@@ -334,7 +334,7 @@ namespace TempManage
                         {
                             if (MessageBox.Show(String.Format(Properties.Resources.l_425, _AppServer.FDASetting.PasswordExpireTime), Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             {
-                                var win = new Win.UserInfoWindow(_AppServer);
+                                var win = new UserInfoWindow(_AppServer);
                                 if (win.ShowDialog() == true)
                                 {
                                     IsRestart = true;
@@ -472,7 +472,7 @@ namespace TempManage
                 {
                     btnUserName.Content = string.IsNullOrEmpty(AppServer.LoginUserName) ? "" : AppServer.LoginUserName;
                 }
-                if (AppServer.LoginUser != null && AppServer.LoginUser.UserType == UserType.Admin)
+                if (AppServer.LoginUser != null && AppServer.LoginUser.UserType == UserType.Administrator)
                 {
                     btnUser.Visibility = Visibility.Visible;
                 }

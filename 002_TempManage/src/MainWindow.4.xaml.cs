@@ -375,7 +375,7 @@ namespace TempManage
 					txtDeviceDateTime.Text = TempManage.Utils.DateTimeUtil.GetDateTime(config.DeviceDateTime).ToString(TimeFormat);
 				}
 
-				if (TempManage.Utils.AppServer.AppLanguage == "en-US")
+				if (AppServer.AppLanguage == "en-US")
 				{
 					if (cbbTimeFormat.Items.Count > 1)
 					{

@@ -413,7 +413,7 @@ namespace TempManage
                 }
                 if (cbbLogType2.IsChecked == false)
                 {
-                    whr += (string.IsNullOrEmpty(whr) ? "" : " and") + " SystemLogType <> " + ((int)LogType.Secure).ToString();
+                    whr += (string.IsNullOrEmpty(whr) ? "" : " and") + " SystemLogType <> " + ((int)LogType.FDA).ToString();
                 }
                 if (cbbSystemLog_Operate.SelectedIndex > 0)
                 {

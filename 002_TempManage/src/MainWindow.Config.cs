@@ -675,7 +675,7 @@ namespace TempManage
         private void btnTempAlarmSetting_Click(object sender, RoutedEventArgs e)
         {
             btnTempAlarmSetting.IsEnabled = false;
-            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.F, "Temperature", rbtTemperatureUnit2.IsChecked.GetValueOrDefault() ? 1 : 0, TemperatureAlarmList);
+            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.Unknown, "Temperature", rbtTemperatureUnit2.IsChecked.GetValueOrDefault() ? 1 : 0, TemperatureAlarmList);
             if (window.ShowDialog().GetValueOrDefault())
             {
                 TemperatureAlarmList = window._AlarmSettingList;
@@ -753,7 +753,7 @@ namespace TempManage
         private void btnHumidityAlarmSetting_Click(object sender, RoutedEventArgs e)
         {
             btnHumidityAlarmSetting.IsEnabled = false;
-            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.F, "Humidity", 0, HumidityAlarmList);
+            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.Unknown, "Humidity", 0, HumidityAlarmList);
             if (window.ShowDialog().GetValueOrDefault())
             {
                 HumidityAlarmList = window._AlarmSettingList;
@@ -787,7 +787,7 @@ namespace TempManage
         private void btnExtTempAlarmSetting_Click(object sender, RoutedEventArgs e)
         {
             btnExtTempAlarmSetting.IsEnabled = false;
-            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.F, "Temperature", rbtTemperatureUnit2.IsChecked.GetValueOrDefault() ? 1 : 0, TemperatureAlarmList1);
+            AlarmSettingWindow window = new AlarmSettingWindow(_Device != null ? (DeviceType)_Device.DType : DeviceType.Unknown, "Temperature", rbtTemperatureUnit2.IsChecked.GetValueOrDefault() ? 1 : 0, TemperatureAlarmList1);
             if (window.ShowDialog().GetValueOrDefault())
             {
                 TemperatureAlarmList1 = window._AlarmSettingList;

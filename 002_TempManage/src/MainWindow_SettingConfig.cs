@@ -24,13 +24,13 @@ namespace TempManage
                 {
                     if (interval < 10 || interval > 356400)
                     {
-                        MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbInterval_h.Focus();
                         return null;
                     }
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -39,13 +39,13 @@ namespace TempManage
                 {
                     if (interval < 10 || interval > 259200)
                     {
-                        MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(259200) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(259200) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbInterval_h.Focus();
                         return null;
                     }
                     if (delayTime < 0 || delayTime > 65535)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(65535) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(65535) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -56,14 +56,14 @@ namespace TempManage
                     {
                         if (interval < 10 || interval > 356400)
                         {
-                            MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                     }
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -74,14 +74,14 @@ namespace TempManage
                     {
                         if (interval < 10 || interval > 356400)
                         {
-                            MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                     }
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -92,14 +92,14 @@ namespace TempManage
                     {
                         if (interval < 10 || interval > 356400)
                         {
-                            MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                     }
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -110,14 +110,14 @@ namespace TempManage
                     {
                         if (interval < 10 || interval > 356400)
                         {
-                            MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                     }
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -126,7 +126,7 @@ namespace TempManage
                 {
                     if (interval < 10 || interval > 356400)
                     {
-                        MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbInterval_h.Focus();
                         return null;
                     }
@@ -135,13 +135,13 @@ namespace TempManage
                     {
                         if (logCycleControl * 86400 % interval != 0)
                         {
-                            MessageBox.Show(Resources.l_469, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_469, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                         else if (logCycleControl * (86400 / interval) > MaxMumberOfRecords)
                         {
-                            MessageBox.Show(Resources.l_470, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_470, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
@@ -149,7 +149,7 @@ namespace TempManage
 
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -158,7 +158,7 @@ namespace TempManage
                 {
                     if (interval < 10 || interval > 356400)
                     {
-                        MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(356400) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbInterval_h.Focus();
                         return null;
                     }
@@ -167,13 +167,13 @@ namespace TempManage
                     {
                         if (logCycleControl * 86400 % interval != 0)
                         {
-                            MessageBox.Show(Resources.l_469, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_469, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
                         else if (logCycleControl * (86400 / interval) > MaxMumberOfRecords)
                         {
-                            MessageBox.Show(Resources.l_470, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_470, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             cbbInterval_h.Focus();
                             return null;
                         }
@@ -181,7 +181,7 @@ namespace TempManage
 
                     if (delayTime < 0 || delayTime > 259200)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(259200) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -190,13 +190,13 @@ namespace TempManage
                 {
                     if (interval < 10 || interval > 64800)
                     {
-                        MessageBox.Show(Resources.l_160 + " [00:00:10 - " + GetTimeString(64800) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_160 + " [00:00:10 - " + GetTimeString(64800) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbInterval_h.Focus();
                         return null;
                     }
                     if (delayTime < 0 || delayTime > 15240)
                     {
-                        MessageBox.Show(Resources.l_161 + " [00:00:00 - " + GetTimeString(15240) + "] " + Resources.l_162, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_161 + " [00:00:00 - " + GetTimeString(15240) + "] " + Properties.Resources.l_162, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbDelayTime_h.Focus();
                         return null;
                     }
@@ -209,14 +209,14 @@ namespace TempManage
                     try
                     {
                         TimeSpan span = Convert.ToDateTime(startTimeString) - DateTime.Now;
-                        if (span.TotalSeconds < 0 && MessageBox.Show(Resources.l_163, Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
+                        if (span.TotalSeconds < 0 && MessageBox.Show(Properties.Resources.l_163, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                         {
                             return null;
                         }
                     }
                     catch (Exception)
                     {
-                        MessageBox.Show(Resources.l_164, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_164, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbStartTime_y.Focus();
                         return null;
                     }
@@ -228,7 +228,7 @@ namespace TempManage
                 {
                     if (lcdTime < 10 || lcdTime > 240)
                     {
-                        MessageBox.Show(Resources.l_165 + " [00:00:10 - " + GetTimeString(240) + "] !", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_165 + " [00:00:10 - " + GetTimeString(240) + "] !", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         return null;
                     }
                 }
@@ -239,7 +239,7 @@ namespace TempManage
                 {
                     if (buzzerTime < 10 || buzzerTime > 1800)
                     {
-                        MessageBox.Show(Resources.l_475 + " [00:00:10 - " + GetTimeString(1800) + "] !", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_475 + " [00:00:10 - " + GetTimeString(1800) + "] !", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         return null;
                     }
                 }
@@ -279,7 +279,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -60 && Convert.ToDouble(txtLT.Text) <= 160 && Convert.ToDouble(txtHT.Text) >= -60 && Convert.ToDouble(txtHT.Text) <= 160 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-60-160]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-60-160]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -289,7 +289,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -80 && Convert.ToDouble(txtLT.Text) <= 80 && Convert.ToDouble(txtHT.Text) >= -80 && Convert.ToDouble(txtHT.Text) <= 80 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-80-80]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-80-80]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -299,7 +299,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -100 && Convert.ToDouble(txtLT.Text) <= 80 && Convert.ToDouble(txtHT.Text) >= -100 && Convert.ToDouble(txtHT.Text) <= 80 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-100-80]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-100-80]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -309,7 +309,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -200 && Convert.ToDouble(txtLT.Text) <= 80 && Convert.ToDouble(txtHT.Text) >= -200 && Convert.ToDouble(txtHT.Text) <= 80 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-200-80]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-200-80]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -319,7 +319,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -329,7 +329,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -40 && Convert.ToDouble(txtLT.Text) <= 85 && Convert.ToDouble(txtHT.Text) >= -40 && Convert.ToDouble(txtHT.Text) <= 85 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-40-85]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-40-85]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -339,7 +339,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -100 && Convert.ToDouble(txtLT.Text) <= 100 && Convert.ToDouble(txtHT.Text) >= -100 && Convert.ToDouble(txtHT.Text) <= 100 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-100-100]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-100-100]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -349,7 +349,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -359,7 +359,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -369,7 +369,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -379,7 +379,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -389,7 +389,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -399,7 +399,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 70 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 70 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-30-70]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-30-70]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -411,7 +411,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -76 && Convert.ToDouble(txtLT.Text) <= 320 && Convert.ToDouble(txtHT.Text) >= -76 && Convert.ToDouble(txtHT.Text) <= 320 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-76-320]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-76-320]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -421,7 +421,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -112 && Convert.ToDouble(txtLT.Text) <= 176 && Convert.ToDouble(txtHT.Text) >= -112 && Convert.ToDouble(txtHT.Text) <= 176 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-112-176]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-112-176]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -431,7 +431,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -148 && Convert.ToDouble(txtLT.Text) <= 176 && Convert.ToDouble(txtHT.Text) >= -148 && Convert.ToDouble(txtHT.Text) <= 176 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-148-176]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-148-176]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -441,7 +441,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -328 && Convert.ToDouble(txtLT.Text) <= 176 && Convert.ToDouble(txtHT.Text) >= -328 && Convert.ToDouble(txtHT.Text) <= 176 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-328-176]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-328-176]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -451,7 +451,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -461,7 +461,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -40 && Convert.ToDouble(txtLT.Text) <= 185 && Convert.ToDouble(txtHT.Text) >= -40 && Convert.ToDouble(txtHT.Text) <= 185 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-40-185]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-40-185]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -471,7 +471,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -148 && Convert.ToDouble(txtLT.Text) <= 212 && Convert.ToDouble(txtHT.Text) >= -148 && Convert.ToDouble(txtHT.Text) <= 212 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-148-212]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-148-212]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -481,7 +481,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -491,7 +491,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -501,7 +501,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -511,7 +511,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -521,7 +521,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -531,7 +531,7 @@ namespace TempManage
                             {
                                 if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 158 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 158 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                                 {
-                                    MessageBox.Show(Resources.l_157 + " [-22-158]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                    MessageBox.Show(Properties.Resources.l_157 + " [-22-158]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                     txtLT.Focus();
                                     return null;
                                 }
@@ -545,7 +545,7 @@ namespace TempManage
                             {
                                 if (Convert.ToDouble(txtLT.Text) <= Convert.ToDouble(alarmSetting.L) || Math.Abs(Convert.ToDouble(txtLT.Text) - alarmSetting.L) < 0.5)
                                 {
-                                    MessageBox.Show(Resources.l_444, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                    MessageBox.Show(Properties.Resources.l_444, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
                                     return null;
                                 }
                             }
@@ -554,7 +554,7 @@ namespace TempManage
                             {
                                 if (Convert.ToDouble(txtHT.Text) >= Convert.ToDouble(alarmSetting.H) || Math.Abs(Convert.ToDouble(txtHT.Text) - alarmSetting.H) < 0.5)
                                 {
-                                    MessageBox.Show(Resources.l_445, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
+                                    MessageBox.Show(Properties.Resources.l_445, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
                                     return null;
                                 }
                             }
@@ -566,7 +566,7 @@ namespace TempManage
                         {
                             if (!(Convert.ToDouble(txtLT.Text) >= -30 && Convert.ToDouble(txtLT.Text) <= 60 && Convert.ToDouble(txtHT.Text) >= -30 && Convert.ToDouble(txtHT.Text) <= 60 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                             {
-                                MessageBox.Show(Resources.l_157 + " [-30-60]℃！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                MessageBox.Show(Properties.Resources.l_157 + " [-30-60]℃！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                 txtLT.Focus();
                                 return null;
                             }
@@ -575,7 +575,7 @@ namespace TempManage
                         {
                             if (!(Convert.ToDouble(txtLT.Text) >= -22 && Convert.ToDouble(txtLT.Text) <= 140 && Convert.ToDouble(txtHT.Text) >= -22 && Convert.ToDouble(txtHT.Text) <= 140 && Convert.ToDouble(txtLT.Text) < Convert.ToDouble(txtHT.Text)))
                             {
-                                MessageBox.Show(Resources.l_157 + " [-22-140]℉！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                MessageBox.Show(Properties.Resources.l_157 + " [-22-140]℉！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                                 txtLT.Focus();
                                 return null;
                             }
@@ -598,7 +598,7 @@ namespace TempManage
                     }
                     if (!(Convert.ToDouble(txtLH.Text) >= 0 && Convert.ToDouble(txtLH.Text) <= 100 && Convert.ToDouble(txtHH.Text) >= 0 && Convert.ToDouble(txtHH.Text) <= 100 && Convert.ToDouble(txtLH.Text) < Convert.ToDouble(txtHH.Text)))
                     {
-                        MessageBox.Show(Resources.l_158 + " [0-100]%！", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_158 + " [0-100]%！", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         txtLH.Focus();
                         return null;
                     }
@@ -611,7 +611,7 @@ namespace TempManage
                     alarmDelayTime = Convert.ToInt32(cbbAlarmDelayTime_h.Text) * 60 * 60 + Convert.ToInt32(cbbAlarmDelayTime_m.Text) * 60 + Convert.ToInt32(cbbAlarmDelayTime_s.Text);
                     if (alarmDelayTime < 0 || alarmDelayTime > 57600)
                     {
-                        MessageBox.Show(Resources.l_159 + " [00:00:00 - " + GetTimeString(57600) + "] " + Resources.l_042, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_159 + " [00:00:00 - " + GetTimeString(57600) + "] " + Properties.Resources.l_042, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         cbbAlarmDelayTime_h.Focus();
                         return null;
                     }
@@ -626,7 +626,7 @@ namespace TempManage
                     {
                         if (temperatureCal < -5 || temperatureCal > 5)
                         {
-                            MessageBox.Show(Resources.l_166 + " [-5-5]℃!", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_166 + " [-5-5]℃!", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             return null;
                         }
                     }
@@ -634,7 +634,7 @@ namespace TempManage
                     {
                         if (temperatureCal < -9 || temperatureCal > 9)
                         {
-                            MessageBox.Show(Resources.l_166 + " [-9-9]℉!", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_166 + " [-9-9]℉!", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             return null;
                         }
                     }
@@ -647,7 +647,7 @@ namespace TempManage
                     humidityCal = Convert.ToDouble(txtHumidityCalibration.Text);
                     if (humidityCal < -20 || humidityCal > 20)
                     {
-                        MessageBox.Show(Resources.l_167 + " [-20-20]%!", Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        MessageBox.Show(Properties.Resources.l_167 + " [-20-20]%!", Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         return null;
                     }
                 }
@@ -660,7 +660,7 @@ namespace TempManage
                     {
                         if (!Regex.IsMatch(pdfPassword, @"^\d{6}$"))
                         {
-                            MessageBox.Show(Resources.l_467, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                            MessageBox.Show(Properties.Resources.l_467, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                             return null;
                         }
                     }
@@ -708,7 +708,7 @@ namespace TempManage
                 }
                 if (txtDescription.Text.Trim().Length > descriptionMax)
                 {
-                    MessageBox.Show(string.Format(Resources.l_168, descriptionMax), Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show(string.Format(Properties.Resources.l_168, descriptionMax), Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
                     return null;
                 }
 
@@ -892,7 +892,7 @@ namespace TempManage
             }
             catch (Exception)
             {
-                MessageBox.Show(Resources.l_169, Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                MessageBox.Show(Properties.Resources.l_169, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 return null;
             }
         }
