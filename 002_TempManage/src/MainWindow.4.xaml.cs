@@ -26,7 +26,7 @@ namespace TempManage
 			{
                 txtID.Text = config.ID;
 
-				if (config.TemperatureUnit == (int)Model.Util.TemperatureUnit.F)
+				if (config.TemperatureUnit == (int)Model.TemperatureUnit.Fahrenheit)
 				{
 					rbtTemperatureUnit2.IsChecked = true;
 				}
@@ -553,13 +553,13 @@ namespace TempManage
 				}
 				txtPdfPassword.Password = config.PDFPassword;
 				txtDescription.Text = config.Description;
-				if (config.TemperatureUnit == (int)Model.Util.TemperatureUnit.F)
+				if (config.TemperatureUnit == (int)Model.TemperatureUnit.Fahrenheit)
 				{
-					labHT.Content = string.Format("[{0},{1}]℉", _Device.GetTemperatureRange((int)Model.Util.TemperatureUnit.F)[0], _Device.GetTemperatureRange((int)Model.Util.TemperatureUnit.F)[1]);
+					labHT.Content = string.Format("[{0},{1}]℉", _Device.GetTemperatureRange((int)Model.TemperatureUnit.Fahrenheit)[0], _Device.GetTemperatureRange((int)Model.TemperatureUnit.Fahrenheit)[1]);
 				}
 				else
 				{
-					labHT.Content = string.Format("[{0},{1}]℃", _Device.GetTemperatureRange((int)Model.Util.TemperatureUnit.C)[0], _Device.GetTemperatureRange((int)Model.Util.TemperatureUnit.C)[1]);
+					labHT.Content = string.Format("[{0},{1}]℃", _Device.GetTemperatureRange((int)Model.TemperatureUnit.Celsius)[0], _Device.GetTemperatureRange((int)Model.TemperatureUnit.Celsius)[1]);
 				}
 				rbtLog1.Visibility = Visibility.Collapsed;
 				rbtLog2.Visibility = Visibility.Collapsed;
