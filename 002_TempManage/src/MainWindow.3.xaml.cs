@@ -8,11 +8,8 @@ using System.Data.SQLite;
 using System.Management;
 using System.Windows;
 using System.Windows.Controls;
-using TempManage.Chart;
-using TempManage.Drawable;
 using TempManage.Model;
 using TZONE.USBLibrary;
-using TZONE.USBLibrary.Model;
 
 namespace TempManage
 {

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Xml;
 using System.Windows.Media.Imaging;
 using TempManage.Model;
-using TempManage.ViewModel;
 using OxyPlot;
 using OxyPlot.Wpf;
 using System.Timers;
@@ -19,7 +18,6 @@ using TZONE.USBLibrary;
 using System.Management;
 using System.Runtime.InteropServices;
 using TempManage.FDA;
-using Spire.Pdf.Exporting.XPS.Schema;
 
 namespace TempManage
 {
