@@ -208,8 +208,8 @@ namespace TempManage.Builder.other
 				form.AddSubstitutionFont(Pdf_Font);
 				if (PdfLogo != null && File.Exists(PdfLogo))
 				{
-					int page = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-					Rectangle rect = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+					int page = form.GetFieldPositions("ImageLogo_af_image").Page();
+					Rectangle rect = form.GetFieldPositions("ImageLogo_af_image").Position();
 					float x = rect.Left;
 					float y = rect.Bottom;
 					Image image = Image.GetInstance(PdfLogo);
@@ -225,8 +225,8 @@ namespace TempManage.Builder.other
 				}
 				if (text != null && File.Exists(text))
 				{
-					int page2 = form.GetFieldPositions("ImageAlarm_af_image")[0].page;
-					Rectangle rect2 = form.GetFieldPositions("ImageAlarm_af_image")[0].position;
+					int page2 = form.GetFieldPositions("ImageAlarm_af_image").Page();
+					Rectangle rect2 = form.GetFieldPositions("ImageAlarm_af_image").Position();
 					float x2 = rect2.Left;
 					float y2 = rect2.Bottom;
 					Image image2 = Image.GetInstance(text);
@@ -237,8 +237,8 @@ namespace TempManage.Builder.other
 				}
 				if (PdfChart != null && File.Exists(PdfChart))
 				{
-					int page3 = form.GetFieldPositions("ImageChart_af_image")[0].page;
-					Rectangle rect3 = form.GetFieldPositions("ImageChart_af_image")[0].position;
+					int page3 = form.GetFieldPositions("ImageChart_af_image").Page();
+					Rectangle rect3 = form.GetFieldPositions("ImageChart_af_image").Position();
 					float x3 = rect3.Left;
 					float y3 = rect3.Bottom;
 					Image image3 = Image.GetInstance(PdfChart);
@@ -306,7 +306,7 @@ namespace TempManage.Builder.other
 				form.SetField("txtMax", AppServer.GetShowStringTemperatureHumidity(_Report.DType, _Report.T_Max, _Report.T1_Max, _Report.TemperatureUnit, _Report.H_Max).Replace("℃", "°C").Replace("℉", "°F"));
 				form.SetField("txtMin", AppServer.GetShowStringTemperatureHumidity(_Report.DType, _Report.T_Min, _Report.T1_Min, _Report.TemperatureUnit, _Report.H_Min).Replace("℃", "°C").Replace("℉", "°F"));
 				form.SetField("txtAverage", AppServer.GetShowStringTemperatureHumidity(_Report.DType, _Report.T_Average, _Report.T1_Average, _Report.TemperatureUnit, _Report.H_Average).Replace("℃", "°C").Replace("℉", "°F"));
-				form.SetField("txtMKT", AppServer.GetShowStringTemperatureHumidity(_Report.DType, _Report.MKT, _Report.MKT1, _Report.TemperatureUnit).Replace("℃", "°C").Replace("℉", "°F"));
+				form.SetField("txtMKT", AppServer.GetShowStringTemperatureHumidity(_Report.DType, _Report.MKT, _Report.MKT1, _Report.TemperatureUnit, double.NaN).Replace("℃", "°C").Replace("℉", "°F"));
 				string startMode = Resources.l_151;
 				if (_Report.StartMode == 1)
 				{
@@ -321,7 +321,7 @@ namespace TempManage.Builder.other
 					startMode = Resources.l_471;
 				}
 				form.SetField("txtStartMode", startMode);
-				List<SampleMark> markList = _Report.GetMarkList();
+				List<TerminalData> markList = _Report.GetMarkList();
 				if (markList != null && markList.Count > 0)
 				{
 					form.SetField("txtMark1", "1." + _AppServer.GetDateTime(markList[0].CreateTime) + " " + AppServer.GetShowStringTemperature(markList[0].Temperature, _Report.TemperatureUnit) + " " + AppServer.GetStringHumidity(markList[0].Humidity));
@@ -350,8 +350,8 @@ namespace TempManage.Builder.other
 				{
 					form.SetField("txtMark1", "N/A");
 				}
-				new FontStyle(Pdf_Font, 7.3f, 0, BaseColor.BLACK);
-				new FontStyle(Pdf_Font, 7.3f, 0, BaseColor.RED);
+				new FontStyle(Pdf_Font, 7.3f, 0, BaseColor.Black);
+				new FontStyle(Pdf_Font, 7.3f, 0, BaseColor.Red);
 				if (_Report.TempAlarmInfo != null && _Report.TempAlarmInfo.Length != 0)
 				{
 					for (int i = 0; i < _Report.TempAlarmInfo.Length && i < 4; i++)
@@ -476,8 +476,8 @@ namespace TempManage.Builder.other
 					form.AddSubstitutionFont(Pdf_Font);
 					if (PdfLogo != null)
 					{
-						int page = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+						int page = form.GetFieldPositions("ImageLogo_af_image").Page();
+						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image").Position();
 						float x = rect.Left;
 						float y = rect.Bottom;
 						Image image = Image.GetInstance(PdfLogo);
@@ -537,8 +537,8 @@ namespace TempManage.Builder.other
 					form.AddSubstitutionFont(Pdf_Font);
 					if (PdfLogo != null)
 					{
-						int page = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+						int page = form.GetFieldPositions("ImageLogo_af_image").Page();
+						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image").Position();
 						float x = rect.Left;
 						float y = rect.Bottom;
 						Image image = Image.GetInstance(PdfLogo);
@@ -607,8 +607,8 @@ namespace TempManage.Builder.other
 					form.AddSubstitutionFont(Pdf_Font);
 					if (PdfLogo != null)
 					{
-						int page = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+						int page = form.GetFieldPositions("ImageLogo_af_image").Page();
+						Rectangle rect = form.GetFieldPositions("ImageLogo_af_image").Position();
 						float x = rect.Left;
 						float y = rect.Bottom;
 						Image image = Image.GetInstance(PdfLogo);
@@ -653,9 +653,9 @@ namespace TempManage.Builder.other
 		{
 			try
 			{
-				int page = form.GetFieldPositions(key)[0].page;
+				int page = form.GetFieldPositions(key).Page();
 				PdfContentByte content = stamp.GetOverContent(page);
-				Rectangle rectangle = form.GetFieldPositions(key)[0].position;
+				Rectangle rectangle = form.GetFieldPositions(key).Position();
 				_ = rectangle.Right;
 				float x = rectangle.Left;
 				PdfPTable pdfPTable = new PdfPTable(1);
@@ -668,9 +668,9 @@ namespace TempManage.Builder.other
 				pdfPTable.SplitLate = true;
 				pdfPTable.SplitRows = true;
 				BaseFont baseFont = BaseFont.CreateFont();
-				FontStyle fontStyle = new FontStyle(baseFont, 6f, 0, BaseColor.BLACK);
-				FontStyle fontStyleHt = new FontStyle(baseFont, 6f, 0, BaseColor.RED);
-				FontStyle fontStyleLt = new FontStyle(baseFont, 6f, 0, BaseColor.BLUE);
+				FontStyle fontStyle = new FontStyle(baseFont, 6f, 0, BaseColor.Black);
+				FontStyle fontStyleHt = new FontStyle(baseFont, 6f, 0, BaseColor.Red);
+				FontStyle fontStyleLt = new FontStyle(baseFont, 6f, 0, BaseColor.Blue);
 				FontStyle fontStyleMark = new FontStyle(baseFont, 6f, 0, new BaseColor(4, 120, 4));
 				for (int i = 0; i < dataList.Count; i++)
 				{
@@ -751,9 +751,9 @@ namespace TempManage.Builder.other
 		{
 			try
 			{
-				int page = form.GetFieldPositions(key)[0].page;
+				int page = form.GetFieldPositions(key).Page();
 				PdfContentByte content = stamp.GetOverContent(page);
-				Rectangle rectangle = form.GetFieldPositions(key)[0].position;
+				Rectangle rectangle = form.GetFieldPositions(key).Position();
 				_ = rectangle.Right;
 				float x = rectangle.Left;
 				PdfPTable pdfPTable = new PdfPTable(1);
@@ -765,7 +765,7 @@ namespace TempManage.Builder.other
 				pdfPTable.KeepTogether = true;
 				pdfPTable.SplitLate = true;
 				pdfPTable.SplitRows = true;
-				FontStyle fontStyle = new FontStyle(Pdf_Font, 6f, 0, BaseColor.BLACK);
+				FontStyle fontStyle = new FontStyle(Pdf_Font, 6f, 0, BaseColor.Black);
 				for (int i = 0; i < dataList.Count; i++)
 				{
 					PdfPCell pdfPCell = new PdfPCell(new Paragraph(dataList[i], fontStyle));
@@ -787,9 +787,9 @@ namespace TempManage.Builder.other
 		{
 			try
 			{
-				int page = form.GetFieldPositions(key)[0].page;
+				int page = form.GetFieldPositions(key).Page();
 				PdfContentByte content = stamp.GetOverContent(page);
-				Rectangle rectangle = form.GetFieldPositions(key)[0].position;
+				Rectangle rectangle = form.GetFieldPositions(key).Position();
 				_ = rectangle.Right;
 				float x = rectangle.Left;
 				PdfPTable pdfPTable = new PdfPTable(1);
@@ -801,7 +801,7 @@ namespace TempManage.Builder.other
 				pdfPTable.KeepTogether = true;
 				pdfPTable.SplitLate = true;
 				pdfPTable.SplitRows = true;
-				FontStyle fontStyle = new FontStyle(Pdf_Font, 6f, 0, BaseColor.BLACK);
+				FontStyle fontStyle = new FontStyle(Pdf_Font, 6f, 0, BaseColor.Black);
 				for (int i = 0; i < dataList.Count; i++)
 				{
 					PdfPCell pdfPCell = new PdfPCell(new Paragraph(dataList[i], fontStyle));
@@ -823,14 +823,14 @@ namespace TempManage.Builder.other
 		{
 			try
 			{
-				int page = form.GetFieldPositions(textName)[0].page;
-				Rectangle rect = form.GetFieldPositions(textName)[0].position;
+				int page = form.GetFieldPositions(textName).Page();
+				Rectangle rect = form.GetFieldPositions(textName).Position();
 				float left = rect.Left;
 				float right = rect.Right;
 				float bottom = rect.Bottom;
 				ColumnText columnText = new ColumnText(stamp.GetOverContent(page));
 				Rectangle rectangle = new Rectangle(left, bottom, right, rect.Top);
-				columnText.SetSimpleColumn(rectangle);
+				columnText.SetSimpleColumn(left, bottom, right, rect.Top);
 				Paragraph element = new Paragraph(text, font);
 				columnText.AddElement(element);
 				columnText.Go();

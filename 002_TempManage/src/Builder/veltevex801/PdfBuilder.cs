@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using iTextSharp.text;
 using TempManage.Model;
 using TempManage.Utils;
-using TempManage.FDA_DB;
 
 namespace TempManage.Builder.veltevex801
 {
@@ -285,8 +284,8 @@ namespace TempManage.Builder.veltevex801
 
                 if (PdfLogo != null && File.Exists(PdfLogo))
                 {
-                    int pageNo1 = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-                    Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+                    int pageNo1 = form.GetFieldPositions("ImageLogo_af_image").Page();
+                    Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image").Position();
                     float left1 = rect1.Left;
                     float bottom1 = rect1.Bottom;
 
@@ -308,8 +307,8 @@ namespace TempManage.Builder.veltevex801
                 }
                 if (AlarmImg != null && File.Exists(AlarmImg))
                 {
-                    int pageNo1 = form.GetFieldPositions("ImageAlarm_af_image")[0].page;
-                    Rectangle rect1 = form.GetFieldPositions("ImageAlarm_af_image")[0].position;
+                    int pageNo1 = form.GetFieldPositions("ImageAlarm_af_image").Page();
+                    Rectangle rect1 = form.GetFieldPositions("ImageAlarm_af_image").Position();
                     float left1 = rect1.Left;
                     float bottom1 = rect1.Bottom;
 
@@ -404,7 +403,7 @@ namespace TempManage.Builder.veltevex801
                 }
                 form.SetField("txtStartMode", StartMode);
 
-                List<Mark> marks = _Report.GetMarkList();
+                List<TerminalData> marks = _Report.GetMarkList();
                 if (marks != null && marks.Count > 0)
                 {
                     form.SetField("txtMark1", "1." + _AppServer.GetDateTime(marks[0].CreateTime) + " " + AppServer.GetShowStringTemperature(marks[0].Temperature, _Report.TemperatureUnit) + " " + AppServer.GetStringHumidity(marks[0].Humidity));
@@ -434,8 +433,8 @@ namespace TempManage.Builder.veltevex801
                 {
                     form.SetField("txtMark1", "N/A");
                 }
-                Font font1 = new Font(Pdf_Font, 7.3f, 0, BaseColor.BLACK);
-                Font font2 = new Font(Pdf_Font, 7.3f, 0, BaseColor.RED);
+                Font font1 = new Font(Pdf_Font, 7.3f, 0, BaseColor.Black);
+                Font font2 = new Font(Pdf_Font, 7.3f, 0, BaseColor.Red);
 
                 form.SetField("txtAlarmCondition1", "H2:N/A");
                 form.SetField("txtAlarmCondition2", "H1:N/A");
@@ -642,8 +641,8 @@ namespace TempManage.Builder.veltevex801
 
                 if (PdfLogo != null && File.Exists(PdfLogo))
                 {
-                    int pageNo1 = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-                    Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+                    int pageNo1 = form.GetFieldPositions("ImageLogo_af_image").Page();
+                    Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image").Position();
                     float left1 = rect1.Left;
                     float bottom1 = rect1.Bottom;
 
@@ -663,8 +662,8 @@ namespace TempManage.Builder.veltevex801
                         //圖表名稱
                         string ChartImg = PdfCharts[0];
 
-                        int pageNo1 = form.GetFieldPositions("ImageChart_af_image")[0].page;
-                        Rectangle rect1 = form.GetFieldPositions("ImageChart_af_image")[0].position;
+                        int pageNo1 = form.GetFieldPositions("ImageChart_af_image").Page();
+                        Rectangle rect1 = form.GetFieldPositions("ImageChart_af_image").Position();
                         float left1 = rect1.Left;
                         float bottom1 = rect1.Bottom;
 
@@ -680,8 +679,8 @@ namespace TempManage.Builder.veltevex801
                         //圖表名稱
                         string ChartImg2 = PdfCharts[1];
 
-                        int pageNo2 = form.GetFieldPositions("ImageChart1_af_image")[0].page;
-                        Rectangle rect2 = form.GetFieldPositions("ImageChart1_af_image")[0].position;
+                        int pageNo2 = form.GetFieldPositions("ImageChart1_af_image").Page();
+                        Rectangle rect2 = form.GetFieldPositions("ImageChart1_af_image").Position();
                         float left2 = rect2.Left;
                         float bottom2 = rect2.Bottom;
 
@@ -743,8 +742,8 @@ namespace TempManage.Builder.veltevex801
 
                     if (PdfLogo != null)
                     {
-                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image").Page();
+                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image").Position();
                         float left1 = rect1.Left;
                         float bottom1 = rect1.Bottom;
 
@@ -829,8 +828,8 @@ namespace TempManage.Builder.veltevex801
 
                     if (PdfLogo != null)
                     {
-                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image").Page();
+                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image").Position();
                         float left1 = rect1.Left;
                         float bottom1 = rect1.Bottom;
 
@@ -923,8 +922,8 @@ namespace TempManage.Builder.veltevex801
 
                     if (PdfLogo != null)
                     {
-                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image")[0].page;
-                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image")[0].position;
+                        int pageNo1 = form.GetFieldPositions("ImageLogo_af_image").Page();
+                        Rectangle rect1 = form.GetFieldPositions("ImageLogo_af_image").Position();
                         float left1 = rect1.Left;
                         float bottom1 = rect1.Bottom;
 
@@ -981,10 +980,10 @@ namespace TempManage.Builder.veltevex801
         {
             try
             {
-                int tablePageNo = form.GetFieldPositions(key)[0].page;
+                int tablePageNo = form.GetFieldPositions(key).Page();
                 PdfContentByte canvasTable = stamp.GetOverContent(tablePageNo);
 
-                Rectangle rect2 = form.GetFieldPositions(key)[0].position;
+                Rectangle rect2 = form.GetFieldPositions(key).Position();
                 PdfPTable dataTablePdf = new PdfPTable(1);
 
                 float colWidth5 = rect2.Right;
@@ -999,9 +998,9 @@ namespace TempManage.Builder.veltevex801
                 dataTablePdf.SplitRows = true;
 
                 BaseFont baseFont = BaseFont.CreateFont();
-                Font font = new Font(baseFont, 6f, 0, BaseColor.BLACK);
-                Font font1 = new Font(baseFont, 6f, 0, BaseColor.RED);
-                Font font2 = new Font(baseFont, 6f, 0, BaseColor.BLUE);
+                Font font = new Font(baseFont, 6f, 0, BaseColor.Black);
+                Font font1 = new Font(baseFont, 6f, 0, BaseColor.Red);
+                Font font2 = new Font(baseFont, 6f, 0, BaseColor.Blue);
                 Font fontc = new Font(baseFont, 6, 0, new BaseColor(4, 120, 4));
 
                 for (int i = 0; i < dataList.Count; i++)
@@ -1107,10 +1106,10 @@ namespace TempManage.Builder.veltevex801
         {
             try
             {
-                int tablePageNo = form.GetFieldPositions(key)[0].page;
+                int tablePageNo = form.GetFieldPositions(key).Page();
                 PdfContentByte canvasTable = stamp.GetOverContent(tablePageNo);
 
-                Rectangle rect2 = form.GetFieldPositions(key)[0].position;
+                Rectangle rect2 = form.GetFieldPositions(key).Position();
                 PdfPTable dataTablePdf = new PdfPTable(1);
 
                 float colWidth5 = rect2.Right;
@@ -1124,7 +1123,7 @@ namespace TempManage.Builder.veltevex801
                 dataTablePdf.SplitLate = true;
                 dataTablePdf.SplitRows = true;
 
-                Font font = new Font(Pdf_Font, 6f, 0, BaseColor.BLACK);
+                Font font = new Font(Pdf_Font, 6f, 0, BaseColor.Black);
                 for (int i = 0; i < dataList.Count; i++)
                 {
                     PdfPCell cellValue1 = new PdfPCell(new Paragraph(dataList[i], font));
@@ -1151,10 +1150,10 @@ namespace TempManage.Builder.veltevex801
         {
             try
             {
-                int tablePageNo = form.GetFieldPositions(key)[0].page;
+                int tablePageNo = form.GetFieldPositions(key).Page();
                 PdfContentByte canvasTable = stamp.GetOverContent(tablePageNo);
 
-                Rectangle rect2 = form.GetFieldPositions(key)[0].position;
+                Rectangle rect2 = form.GetFieldPositions(key).Position();
                 PdfPTable dataTablePdf = new PdfPTable(1);
 
                 float colWidth5 = rect2.Right;
@@ -1168,7 +1167,7 @@ namespace TempManage.Builder.veltevex801
                 dataTablePdf.SplitLate = true;
                 dataTablePdf.SplitRows = true;
 
-                Font font = new Font(Pdf_Font, 6f, 0, BaseColor.BLACK);
+                Font font = new Font(Pdf_Font, 6f, 0, BaseColor.Black);
                 for (int i = 0; i < dataList.Count; i++)
                 {
                     PdfPCell cellValue1 = new PdfPCell(new Paragraph(dataList[i], font));
@@ -1192,8 +1191,8 @@ namespace TempManage.Builder.veltevex801
         {
             try
             {
-                int pageNo2 = form.GetFieldPositions(textName)[0].page;
-                Rectangle rect2 = form.GetFieldPositions(textName)[0].position;
+                int pageNo2 = form.GetFieldPositions(textName).Page();
+                Rectangle rect2 = form.GetFieldPositions(textName).Position();
 
                 float x = rect2.Left;
                 float x2 = rect2.Right;
@@ -1202,7 +1201,7 @@ namespace TempManage.Builder.veltevex801
 
                 ColumnText ct = new ColumnText(stamp.GetOverContent(pageNo2));
                 Rectangle rect = new Rectangle(x, y2, x2, y);
-                ct.SetSimpleColumn(rect);
+                ct.SetSimpleColumn(x, y2, x2, y);
                 Paragraph para = new Paragraph(text, font);
                 ct.AddElement(para);
                 ct.Go();
