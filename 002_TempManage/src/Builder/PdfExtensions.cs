@@ -20,6 +20,8 @@ namespace TempManage.Builder
 
         public static void AddDocument(this PdfCopy copy, PdfReader reader)
         {
+            //页面已扁平化; 保留 AcroForm 时 PdfCopy 会引用一个未写出的表单对象
+            reader.Catalog.Remove(PdfName.Acroform);
             for (int i = 1; i <= reader.NumberOfPages; i++)
             {
                 copy.AddPage(copy.GetImportedPage(reader, i));
