@@ -30,7 +30,7 @@ namespace TempManage.Database {
 
             DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, "SELECT name FROM sqlite_master WHERE type='table' and name ='" + TableName + "' order by name");
 
-            if (ds == null || !ds.Tables.Contains(TableName)) {
+            if (ds == null || ds.Tables[0].Rows.Count == 0) {
                 SQLiteHelper.ExecuteNonQuery(DatabaseName, "CREATE TABLE [" + TableName + "] ( ID INTEGER PRIMARY KEY UNIQUE, Temperature REAL, Humidity REAL , Temperature1 REAL , Mark INT , CreateTime INTEGER, IsDelete INT )");
                 SQLiteHelper.ExecuteNonQuery(DatabaseName, "CREATE INDEX [idx_" + TableName + "] ON [" + TableName + "] ( CreateTime ASC )");
             }
@@ -55,7 +55,7 @@ namespace TempManage.Database {
                         int missingColumn = Convert.ToInt32(cmd.ExecuteScalar());
                         cmd.Parameters.Clear();
                         if (missingColumn > 0) {
-                            cmd.CommandText = "ALTER TABLE " + TableName + " ADD COLUMN " + column + " REAL;";
+                            cmd.CommandText = "ALTER TABLE [" + TableName + "] ADD COLUMN " + column + " REAL;";
                             cmd.ExecuteNonQuery();
                         }
 

@@ -1,6 +1,6 @@
 namespace TempManage.Model
 {
-	public enum DataType { Normal = 0, Mark = 1, Alarm_H = 2, Alarm_L = 3, MarkAlarm = 4 }
+	public enum DataType { Normal = 0, Mark = 1, Alarm_H = 2, Alarm_L = 3, MarkAlarm = 4, LostData = 5 }
 
 	public enum DeviceType
 	{
@@ -39,5 +39,30 @@ namespace TempManage.Model
 	/// 사용자 권한
 	/// </summary>
 	public enum UserPermissions { ALL = 0, ReadOnly, ReadWrite, Endorsement, Delete, AuditTrail }
+
+	public enum TemperatureUnit { Celsius = 0, Fahrenheit = 1 }
+
+	public enum TimeFormat { _24 = 1, _12 = 2 }
+
+	/// <summary>
+	/// AlarmSetting.L_AlarmType / H_AlarmType (device byte 0x1A = Protect)
+	/// </summary>
+	public enum AlarmType { Warn = 0, Protect = 1 }
+
+	/// <summary>
+	/// AlarmSetting.L_AlarmType / H_AlarmType (device byte 0x1A = Multiple)
+	/// </summary>
+	public enum AlarmTypes { OneTime = 0, Multiple = 1 }
+
+	public enum ChartSets { Image = 0, LineChart = 1 }
+
+	public enum FileTypes { Canonical = 0, Simple = 1, Condensed = 2 }
+
+	public enum RepeatStarts { Off = 0, On = 1 }
+
+	/// <summary>
+	/// DeviceConfig.StartTime without a timed start
+	/// </summary>
+	public enum StartModes { Immediately = -1 }
 
 }

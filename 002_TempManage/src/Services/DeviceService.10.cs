@@ -6,7 +6,6 @@ using TZONE.USBLibrary;
 using TempManage.Model;
 using TempManage.Utils;
 using System.Timers;
-using OxyPlot.Wpf;
 
 namespace TempManage.Services
 {
@@ -29,7 +28,7 @@ namespace TempManage.Services
         bytes[2] = 1;
         bytes[3] = 0;
         //单位C/F
-        if (config.TemperatureUnit == (int)Model.TemperatureUnit.OptFahrenheit)
+        if (config.TemperatureUnit == (int)Model.TemperatureUnit.Fahrenheit)
         {
           bytes[3] = (1);
         }
@@ -625,7 +624,7 @@ namespace TempManage.Services
         //是否摄氏度
         if (data[3] == 1)
         {
-          tempConfig.TemperatureUnit = (int)TemperatureUnit.OptFahrenheit;
+          tempConfig.TemperatureUnit = (int)TemperatureUnit.Fahrenheit;
         }
 
         //是否定时启动
@@ -820,7 +819,7 @@ namespace TempManage.Services
         bytes[2] = 1;
         bytes[3] = 0;
         //单位C/F
-        if (config.TemperatureUnit == (int)Model.TemperatureUnit.OptFahrenheit)
+        if (config.TemperatureUnit == (int)Model.TemperatureUnit.Fahrenheit)
         {
           bytes[3] = (1);
         }

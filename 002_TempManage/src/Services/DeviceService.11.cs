@@ -13,7 +13,7 @@ namespace TempManage.Services
             startMode = 0;
             stopMode = 0;
 
-            if (_Device == null || _Device.DType == DeviceType.UnKnown) return false;
+            if (_Device == null || _Device.DType == DeviceType.Unknown) return false;
 
             try
             {
@@ -62,7 +62,7 @@ namespace TempManage.Services
 
         public Report GetReport()
         {
-            if (_Device == null || _Device.DType == DeviceType.UnKnown) return null;
+            if (_Device == null || _Device.DType == DeviceType.Unknown) return null;
 
             switch (_Device.DType)
             {
@@ -546,7 +546,7 @@ namespace TempManage.Services
                     terminalData.ID = i + 1;
                     terminalData.Temperature = temperatures[i];
                     terminalData.Humidity = humidities[i];
-                    terminalData.DataTypeID = (DataType)((bin[i] == 1) ? DataType.SwitchRecord : DataType.Normal);
+                    terminalData.DataTypeID = (DataType)((bin[i] == 1) ? DataType.Mark : DataType.Normal);
                     terminalData.CreateTime = beginTime;
 
                     terminalDatas.Add(terminalData);
@@ -938,7 +938,7 @@ namespace TempManage.Services
                         terminalData.ID = i + 1;
                         terminalData.Temperature = temperatures[i];
                         terminalData.Humidity = humidities[i];
-                        terminalData.DataTypeID = (DataType)((bin[i] == 1) ? DataType.SwitchRecord : DataType.Normal);
+                        terminalData.DataTypeID = (DataType)((bin[i] == 1) ? DataType.Mark : DataType.Normal);
                         terminalData.CreateTime = beginTime;
 
                         terminalDatas.Add(terminalData);

@@ -7,7 +7,6 @@ using TZONE.USBLibrary;
 using TempManage.Model;
 using TempManage.Utils;
 
-using TempManage.ViewModel;
 
 namespace TempManage.Services
 {

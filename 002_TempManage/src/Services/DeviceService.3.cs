@@ -238,7 +238,7 @@ namespace TempManage.Services
                 config.Description = "";
 
                 var descriptionByte = cmdData.CloneRange(128, 120);
-                int index = descriptionByte.IndexOf(0, 0, descriptionByte.Length);
+                int index = descriptionByte.IndexOf<byte>(0, 0, descriptionByte.Length);
                 if (index > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")

@@ -10,12 +10,28 @@ namespace TempManage.Services
     public partial class DeviceService : IDisposable
     {
         /// <summary>
+        /// Get device configuration U07B (hardware 0404, the same configuration block as U07L100)
+        /// </summary>
+        private DeviceConfig GetDeviceConfig_U07B()
+        {
+            return GetDeviceConfig_U07L();
+        }
+
+        /// <summary>
+        /// Set device configuration U07B (hardware 0404, the same configuration block as U07L100)
+        /// </summary>
+        private bool SetDeviceConfig_U07B(DeviceConfig config)
+        {
+            return SetDeviceConfig_U07L(config);
+        }
+
+        /// <summary>
         /// Get device configuration U07L100
         /// </summary>
         /// <returns></returns>
         private DeviceConfig GetDeviceConfig_U07L()
         {
-            if (_Device == null || _Device.DType != DeviceType.TempU07L100) return null;
+            if (_Device == null || (_Device.DType != DeviceType.TempU07L100 && _Device.DType != DeviceType.TempU07B)) return null;
             try
             {
                 byte[] Bytes = null;
@@ -250,7 +266,7 @@ namespace TempManage.Services
         /// <returns>Enable</returns>
         private bool SetDeviceConfig_U07L(DeviceConfig config)
         {
-            if (_Device == null || _Device.DType != DeviceType.TempU07L100) return false;
+            if (_Device == null || (_Device.DType != DeviceType.TempU07L100 && _Device.DType != DeviceType.TempU07B)) return false;
             try
             {
                 byte[] Bytes = new byte[304];

@@ -1,7 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using TempManage.Auth;
-using TempManage.LITE;
 using TempManage.Model;
 using TempManage.Utils;
 using Org.BouncyCastle.Crypto;
@@ -37,7 +35,7 @@ namespace TempManage.Services
                 // Temperature unit
                 if (buffer[3] == 0x01)
                 {
-                    config.TemperatureUnit = (int)TemperatureUnits.Fahrenheit;
+                    config.TemperatureUnit = (int)TemperatureUnit.Fahrenheit;
                 }
                 // Start mode
                 if (buffer[4] == 0x00)
@@ -167,7 +165,7 @@ namespace TempManage.Services
                 // Task name
                 config.Description = "";
                 var taskData = buffer.CloneRange(128, 120);
-                var taskDataIndex = taskData.IndexOf(0x00, 0, taskData.Length);
+                var taskDataIndex = taskData.IndexOf<byte>(0x00, 0, taskData.Length);
                 if (taskDataIndex > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")
@@ -225,7 +223,7 @@ namespace TempManage.Services
                 // Temperature unit
                 if (buffer[3] == 0x01)
                 {
-                    config.TemperatureUnit = (int)TemperatureUnits.Fahrenheit;
+                    config.TemperatureUnit = (int)TemperatureUnit.Fahrenheit;
                 }
                 // Start mode
                 if (buffer[4] == 0x00)
@@ -447,7 +445,7 @@ namespace TempManage.Services
                 // ===================================================
                 // Temperature unit
                 buffer[3] = 0x00;
-                if (config.TemperatureUnit == (int)TemperatureUnits.Fahrenheit)
+                if (config.TemperatureUnit == (int)TemperatureUnit.Fahrenheit)
                 {
                     buffer[3] = 0x01;
                 }
@@ -792,7 +790,7 @@ namespace TempManage.Services
                 // Temperature unit
                 if (buffer[3] == 0x01)
                 {
-                    config.TemperatureUnit = (int)TemperatureUnits.Fahrenheit;
+                    config.TemperatureUnit = (int)TemperatureUnit.Fahrenheit;
                 }
                 // Start mode
                 if (buffer[4] == 0x00)
@@ -992,7 +990,7 @@ namespace TempManage.Services
                 // Task name
                 config.Description = "";
                 var taskData = buffer.CloneRange(128, 120);
-                var taskDataIndex = taskData.IndexOf(0x00, 0, taskData.Length);
+                var taskDataIndex = taskData.IndexOf<byte>(0x00, 0, taskData.Length);
                 if (taskDataIndex > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")

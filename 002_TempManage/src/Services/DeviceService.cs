@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using TempManage.Model;
 using TempManage.Utils;
-using TempManage.i18n;
 using TZONE.USBLibrary;
 
 namespace TempManage.Services
