@@ -27,8 +27,6 @@ namespace TempManage.Model
         {
             L = AppGlobal.InvalidateNumber;
             H = AppGlobal.InvalidateNumber;
-            L_DelayTime = (long)AppGlobal.InvalidateNumber;
-            H_DelayTime = (long)AppGlobal.InvalidateNumber;
         }
 
         public AlarmSetting(bool lEnable, double l, bool hEnable, double h, int lType, long lDelay, int hType, long hDelay)
