@@ -141,6 +141,7 @@ namespace TempManage.Tests
 
             var pdf = new PdfReader(path);
             Assert.Equal(5, pdf.NumberOfPages); // summary, 2 data pages, endorsements, audit log
+            Assert.DoesNotContain("/AcroForm", Encoding.ASCII.GetString(File.ReadAllBytes(path))); // flattened: no form, nor a reference to an unwritten one
             var summary = PageText(pdf, 1);
             Assert.Contains("U06000002", summary);
             Assert.Contains("Trip of U06000002", summary);
