@@ -261,7 +261,6 @@ namespace WELDAZO
                                      | NotifyFilters.FileName
                                      | NotifyFilters.DirectoryName
                                      | NotifyFilters.Attributes
-                                     | NotifyFilters.LastAccess
                                      | NotifyFilters.CreationTime
                                      | NotifyFilters.Security
                                      | NotifyFilters.Size;

@@ -633,8 +633,6 @@ namespace WELDAZO
         {
             static bool Prefix(ref bool __result, ItemActionRepair __instance, ItemInventoryData _data, ItemStack _itemStack)
             {
-                // The result starts as false, so a removal that falls through to the container
-                // search reports failure.
                 __result = false;
                 if (!ConfigFunction.config.blockUpgradeRepair.ReadFromContainers) return true;
 
@@ -701,6 +699,7 @@ namespace WELDAZO
                         }
                     }
                 }
+                __result = true;
                 return false;
             }
         }
