@@ -123,6 +123,7 @@ namespace WELDAZO
                 foreach (ITileEntityLootable container in GetContainers(player, RecipeDistance()))
                 {
                     if (needed <= 0) break;
+                    if (!container.HasItem(ingredient.itemValue)) continue;
                     for (int i = 0; i < container.items.Length && needed > 0; i++)
                     {
                         ItemStack slot = container.items[i];
