@@ -616,7 +616,7 @@ namespace TempManage.Services
                         TempH = TempH / 10;
                     }
                     config.TemperatureAlarmList = new List<AlarmSetting>();
-                    config.TemperatureAlarmList.Add(new AlarmSetting(true, TempH, true, TempL, 0, -1000L, 0, -1000L));
+                    config.TemperatureAlarmList.Add(new AlarmSetting(true, TempL, true, TempH, 0, -1000L, 0, -1000L));
                     //record time Interval(seconds)
                     config.Interval = Bytes[13] * 256 + Bytes[12];
                     //After start, record delay for(minutes)
@@ -910,7 +910,7 @@ namespace TempManage.Services
                         TempH = TempH / 10;
                     }
                     config.TemperatureAlarmList = new List<AlarmSetting>();
-                    config.TemperatureAlarmList.Add(new AlarmSetting(true, TempH, true, TempL, 0, -1000L, 0, -1000L));
+                    config.TemperatureAlarmList.Add(new AlarmSetting(true, TempL, true, TempH, 0, -1000L, 0, -1000L));
                     //record time Interval(seconds)
                     config.Interval = Bytes[13] * 256 + Bytes[12];
                     //After start, record delay for(minutes)

@@ -430,9 +430,9 @@ namespace TempManage.Services
                 var logNumber = (config[17] * 256 + config[16]);
 
                 cfg.TemperatureAlarmList = new List<AlarmSetting>();
-                cfg.TemperatureAlarmList.Add(new AlarmSetting(true, temp_high, true, temp_low, 0, logNumber, 0, logNumber));
+                cfg.TemperatureAlarmList.Add(new AlarmSetting(true, temp_low, true, temp_high, 0, logNumber, 0, logNumber));
                 cfg.HumidityAlarmList = new List<AlarmSetting>();
-                cfg.HumidityAlarmList.Add(new AlarmSetting(true, humi_high, true, humi_low, 0, logNumber, 0, logNumber));
+                cfg.HumidityAlarmList.Add(new AlarmSetting(true, humi_low, true, humi_high, 0, logNumber, 0, logNumber));
 
                 cfg.IsButtonStop = false;
                 if (config[18] == 0x01)
