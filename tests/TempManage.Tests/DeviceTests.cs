@@ -121,7 +121,7 @@ namespace TempManage.Tests
             return image;
         }
 
-        /// <summary>TempU03, firmware 3.50 (hardware 0104): the legacy 0x68-byte config at EC 0x18000.</summary>
+        /// <summary>TempU03, firmware 3.50 (hardware 0104): the legacy 0x68-byte config at EC 0x18000, a wrapped T record.</summary>
         private static Image TempU03Legacy(string id)
         {
             var image = new Image();
@@ -137,6 +137,13 @@ namespace TempManage.Tests
             Put(c, 20, 44, 5, 1, 12, 0, 0);             // device clock
             c[29] = 0x01;                               // 12 h
             Put(c, 48, "Legacy");
+
+            // Record: 3 T points from 10:00, no MKT; the area has wrapped, the oldest point sits 31998 points in.
+            byte[] h = Header(image, 0xEC, 0x05000000);
+            Put(h, 6, 16, 0, 0, 1, 3, 0, 24, 5, 1, 10, 0, 0, 0xFF, 0xFF, 0xFE, 0x7C, 0, 0);
+            Put(h, 24, 12, 0, 0, 0, 0x00, 0x10, 0, 0);
+            image.Block(0xEC, 0x010109FC, 4, 0xFA, 0x00, 0x36, 0x01);                 // 25.0 31.0 at the end of the area
+            image.Block(0xEC, 0x01001000, 2, 0xF0, 0x00);                             // 24.0 at its start
             return image;
         }
 
@@ -467,8 +474,17 @@ namespace TempManage.Tests
         }
 
         [Fact]
-        public void ReadRecord_U02PlainReadings_VeltevexSecondChannel_U12Header()
+        public void ReadRecord_EachModel()
         {
+            using (var logger = new Logger(TempU03Legacy("RECU03OLD001")).Read())
+            {
+                Report r = logger.Report;
+                Assert.Equal(new[] { 25.0, 31.0, 24.0 }, r.Datas.Select(p => p.Temperature));
+                Assert.Equal(new[] { -1000.0, -1000.0, -1000.0 }, r.Datas.Select(p => p.Humidity));
+                Assert.Equal(Enumerable.Range(0, 3).Select(i => Utc(2024, 5, 1, 2, 0) + i * 300000L), r.Datas.Select(p => p.CreateTime));
+                Assert.Equal(new[] { DataType.Normal, DataType.Alarm_H, DataType.Normal }, r.Datas.Select(p => p.DataTypeID).ToArray());
+                Assert.Equal(27.1, r.MKT);                  // none in the header: worked out from the readings
+            }
             using (var logger = new Logger(TempU02("RECU02000001")).Read())
             {
                 Report r = logger.Report;
