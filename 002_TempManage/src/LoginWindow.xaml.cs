@@ -8,9 +8,7 @@ using TempManage.Utils;
 using System.Xml.Serialization;
 using TempManage.FDA;
 using TempManage.Properties;
-using TempManage.Communication;
 using static TempManage.AppServer;
-using TZONE.USBLibrary;
 
 namespace TempManage
 {
@@ -93,7 +91,7 @@ namespace TempManage
                         MessageBox.Show(TempManage.Properties.Resources.l_309,TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     }
                     btnLogin.IsEnabled = true;
-                    AppServer.InSystemLog(LogType.System, OP.Login, user.ID, UserOpType.Null, String.Format(TempManage.Properties.Resources.l_377, user.UserName));
+                    AppServer.InSystemLog(LogType.System, OP.Login, user.ID, 0, String.Format(TempManage.Properties.Resources.l_377, user.UserName));
                     return;
                 }
                 else
@@ -109,7 +107,7 @@ namespace TempManage
                     }
                     user.FailedCount = 0;
                     _FdaService.UserUpdate(user);
-                    AppServer.InSystemLog(LogType.System, OP.Login, user.ID, UserOpType.Null, String.Format(TempManage.Properties.Resources.l_378, user.UserName));
+                    AppServer.InSystemLog(LogType.System, OP.Login, user.ID, 0, String.Format(TempManage.Properties.Resources.l_378, user.UserName));
                     AppServer.LoginUserID = user.ID;
                     AppServer.LoginUserName = user.UserName;
                     AppServer.LoginUserPermissions = user.Permissions;

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using TempManage.Utils;
 using static TempManage.AppServer;
 using TempManage.WpfControls.Chart;
-using static TempManage.Utils.ShowUnitConvertUtil;
 
 namespace TempManage
 {

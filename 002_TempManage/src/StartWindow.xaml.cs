@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using TempManage.Communication;
 using System.IO;
 using TempManage.Database;
 using System.Xml.Serialization;
@@ -17,7 +16,6 @@ using TempManage.Properties;
 using TempManage.Model;
 using Newtonsoft.Json;
 using TempManage.Utils;
-using TZONE.USBLibrary;
 using static TempManage.AppServer;
 
 namespace TempManage
@@ -149,8 +147,10 @@ namespace TempManage
         {
             try
             {
+                ReportDbService_V1_3_28 _ReportService_V1_3_28 = new ReportDbService_V1_3_28();
                 ReportDbService_V2_1 _ReportService_V2_1 = new ReportDbService_V2_1();
-                if (_ReportService_V2_1.IsExistTable())
+                bool isV1_3_28 = _ReportService_V1_3_28.IsExistTable(), isV2_1 = _ReportService_V2_1.IsExistTable();
+                if (isV1_3_28 || isV2_1)
                 {
                     this.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -160,7 +160,9 @@ namespace TempManage
 
                     ReportDbService _ReportService = new ReportDbService();
                     _ReportService.initialize();
-                    List<Report> reports = _ReportService_V2_1.GetAllReports();
+                    List<Report> reports = new List<Report>();
+                    if (isV1_3_28) reports.AddRange(_ReportService_V1_3_28.GetAllReports());
+                    if (isV2_1) reports.AddRange(_ReportService_V2_1.GetAllReports());
                     ShowProgress(String.Format("0/{0}", reports.Count));
                     int count = 1;
                     foreach (Report report in reports)
@@ -170,7 +172,8 @@ namespace TempManage
                         Thread.Sleep(10);
                         count += 1;
                     }
-                    _ReportService_V2_1.Delete();
+                    if (isV1_3_28) _ReportService_V1_3_28.Delete();
+                    if (isV2_1) _ReportService_V2_1.Delete();
                 }
             }
             catch (Exception ex)

@@ -214,7 +214,7 @@ namespace TempManage.Database
                         t.IsDelete = TypeConvert.GetInt(row["IsDelete"]);
                     }
                 }
-                return t;
+                return t.ID > 0 ? t : null;
             }
             catch (Exception ex)
             {

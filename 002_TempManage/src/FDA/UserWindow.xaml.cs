@@ -88,7 +88,7 @@ namespace TempManage.FDA
                 txtUserName.Text = user.UserName;
                 txtFullName.Text = user.FullName;
                 txtJob.Text = user.Job;
-                if (user.UserType == UserType.Admin)
+                if (user.UserType == UserType.Administrator)
                 {
                     rbtnUserType1.IsChecked = true;
                 }
@@ -142,7 +142,7 @@ namespace TempManage.FDA
                 }
 
                 User newUser = new User();
-                newUser.UserType = rbtnUserType1.IsChecked.GetValueOrDefault() ? UserType.Admin : UserType.Ordinary;
+                newUser.UserType = rbtnUserType1.IsChecked.GetValueOrDefault() ? UserType.Administrator : UserType.User;
                 newUser.UserName = txtUserName.Text.ToString();
                 newUser.Password = txtPassword.Password.ToString();
                 newUser.FullName = txtFullName.Text.ToString();
@@ -164,7 +164,7 @@ namespace TempManage.FDA
             }
             else
             {
-                _User.UserType = rbtnUserType1.IsChecked.GetValueOrDefault() ? UserType.Admin : UserType.Ordinary;
+                _User.UserType = rbtnUserType1.IsChecked.GetValueOrDefault() ? UserType.Administrator : UserType.User;
                 _User.FullName = txtFullName.Text.ToString();
                 _User.Job = string.IsNullOrEmpty(txtJob.Text.ToString()) ? "" : txtJob.Text.ToString();
                 if (ccbIsUpdatePassword.IsChecked.GetValueOrDefault())

@@ -108,8 +108,8 @@ namespace TempManage.Database.Upgrade
                         item.IsDelete = TypeConvert.GetInt(row["IsDelete"]);
                         results.Add(item);
                     }
-                    return results;
                 }
+                return results;
             }
             catch (Exception ex)
             {
