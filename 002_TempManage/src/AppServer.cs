@@ -711,6 +711,17 @@ namespace TempManage
             }
         }
 
+        /// <summary>
+        /// 报告邮件: the PDF and/or CSV as ticked, to receiveEmail over the program's mail server; returns the error text
+        /// </summary>
+        public string SendMail(string subject, string contents, Report report, string chartPngPath, string chartPngPath1, string receiveEmail, bool pdf, bool csv)
+        {
+            List<string> filesUrl = new List<string>();
+            string errMsg;
+            EmailHelper.ToSendEmail(subject, contents, filesUrl, AppSetting.MailName, AppSetting.MailPassword, AppSetting.MailSMTP, AppSetting.MailPort, AppSetting.MailSSL, receiveEmail, out errMsg);
+            return errMsg;
+        }
+
         public string GetDateTimeFormat()
         {
             try

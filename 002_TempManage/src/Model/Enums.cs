@@ -27,7 +27,7 @@ namespace TempManage.Model
 	public enum OP
 	{
 		Unknown = 0, Login, Logout, UserAdd, UserEdit, UserLocked, UserUnlock, UpdatePassword, EndorsementAdd, EndorsementAssign, EndorsementEdit, EndorsementDelete, PermissionUpdate, SecurityUpdate, UserRoleUpdate, Upgrade,
-		System, DeviceConfig, DeviceData, DataExport, DataDelete, NoteEdit, SystemSettingUpdate, DataEndorsement, DataImport
+		System, DeviceConfig, DeviceData, DataExport, DataDelete, NoteEdit, SystemSettingUpdate, DataEndorsement, DataImport, MailSend
 	}
 
 	/// <summary>

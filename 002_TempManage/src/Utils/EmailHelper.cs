@@ -89,7 +89,7 @@ namespace TempManage.Utils
                         port = 25;
                     }
                     smtpCli.Port = port;
-                    smtpCli.UseDefaultCredentials = true;
+                    smtpCli.UseDefaultCredentials = false;//credentials are set below (Mono has no default credentials)
                     smtpCli.Credentials = new System.Net.NetworkCredential(fromEmail, fromPassword);
                     smtpCli.DeliveryMethod = SmtpDeliveryMethod.Network;
                     smtpCli.Timeout = 120000;

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using MimeKit;
+using TempManage.Model;
+using Xunit;
+
+namespace TempManage.Tests
+{
+    /// <summary>A real SMTP server on a free port of 127.0.0.1: Debian's aiosmtpd, each message it gets stored in a Maildir.</summary>
+    public sealed class SmtpBox : IDisposable
+    {
+        public readonly int Port = FreePort();
+        readonly string dir = Path.Combine(Path.GetTempPath(), "tm-mail-" + Guid.NewGuid().ToString("N"));
+        readonly Process server;
+
+        public SmtpBox()
+        {
+            server = Process.Start(new ProcessStartInfo("/usr/bin/python3", $"-m aiosmtpd -n -l 127.0.0.1:{Port} -c aiosmtpd.handlers.Mailbox {dir}") { UseShellExecute = false });
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                try { using (new TcpClient("127.0.0.1", Port)) return; } catch (SocketException) { }
+            }
+            throw new Exception("aiosmtpd did not start");
+        }
+
+        public static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>The messages received since the last call.</summary>
+        public List<MimeMessage> Take()
+        {
+            var files = Directory.GetFiles(Path.Combine(dir, "new"));
+            var mails = files.Select(f => MimeMessage.Load(f)).ToList();
+            foreach (var f in files) File.Delete(f);
+            return mails;
+        }
+
+        public void Dispose()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    /// <summary>
+    /// The two mail jobs, sent over System.Net.Mail (SSL off) to a real SMTP server on 127.0.0.1.
+    /// </summary>
+    [Collection("TempDb")]
+    public class MailTests : IClassFixture<SmtpBox>, IDisposable
+    {
+        private readonly SmtpBox _box;
+
+        private readonly TempDb _db = new TempDb();
+
+        private readonly AppServer _server = new AppServer();
+
+        public MailTests(SmtpBox box)
+        {
+            _box = box;
+            _box.Take();
+            _server.Start();
+            _server.AppSetting = new Setting { MailName = "logger@example.com", MailPassword = "secret", MailSMTP = "127.0.0.1", MailPort = box.Port };
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            _db.Dispose();
+        }
+
+        [Fact]
+        public void Report_mail_goes_to_the_typed_address()
+        {
+            string errMsg = _server.SendMail("Cold room", "Readings attached", null, null, null, "qa@example.com", false, false);
+
+            Assert.Equal("", errMsg);
+            MimeMessage mail = Assert.Single(_box.Take());
+            Assert.Equal("logger@example.com", mail.From.Mailboxes.Single().Address);
+            Assert.Equal("qa@example.com", mail.To.Mailboxes.Single().Address);
+            Assert.Equal("Cold room", mail.Subject);
+            Assert.Equal("Readings attached", mail.HtmlBody.TrimStart('\uFEFF'));
+        }
+
+        [Fact]
+        public void Locked_user_alert_goes_to_each_address_of_ToMailName_over_the_FDA_server()
+        {
+            AppConfigUtil.SetFDASettingConfigFile(new FDASetting { MailName = "fda@example.com", MailSMTP = "127.0.0.1", MailPort = _box.Port, ToMailName = "admin@example.com;qa@example.com" });
+
+            AppServer.UserLockedPushMessage(new User { UserName = "alice" });
+
+            List<MimeMessage> mails = _box.Take().OrderBy(m => m.To.ToString()).ToList();
+            Assert.Equal(new[] { "admin@example.com", "qa@example.com" }, mails.Select(m => m.To.Mailboxes.Single().Address));
+            foreach (MimeMessage mail in mails)
+            {
+                Assert.Equal("fda@example.com", mail.From.Mailboxes.Single().Address);
+                Assert.Equal(Properties.Resources.l_429, mail.Subject);
+                Assert.Equal(string.Format(Properties.Resources.l_430, "alice"), mail.HtmlBody.TrimStart('\uFEFF'));
+                Assert.Empty(mail.Attachments);
+            }
+        }
+
+        [Fact]
+        public void A_mail_server_that_is_not_there_gives_the_error_in_errMsg()
+        {
+            _server.AppSetting.MailPort = SmtpBox.FreePort();
+
+            string errMsg = _server.SendMail("Cold room", "Readings attached", null, null, null, "qa@example.com", false, false);
+
+            Assert.StartsWith("qa@example.com:", errMsg);
+            Assert.Empty(_box.Take());
+        }
+    }
+}
