@@ -212,6 +212,7 @@ namespace TempManage
                 {
                     subject = sendMailWindow.Subject;
                     contents = sendMailWindow.MsgContent;
+                    receiveEmail = sendMailWindow.ReceiveEmail;
                     SetStatus(Properties.Resources.l_194);
                     _loading.Visibility = Visibility.Visible;
 
@@ -237,7 +238,7 @@ namespace TempManage
                        Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
                        Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
 
-                       _AppServer.SendMail(subject, contents, _Report, chartPngPath, chartPngPath1);
+                       _AppServer.SendMail(subject, contents, _Report, chartPngPath, chartPngPath1, receiveEmail, sendMailWindow.PDF, sendMailWindow.CSV);
                        Dispatcher.BeginInvoke(new Action(() =>
                         {
                             SetStatus(Properties.Resources.l_196);//邮件已发送
