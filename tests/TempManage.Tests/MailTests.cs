@@ -5,9 +5,13 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using iTextSharp.text.pdf;
 using MimeKit;
+using TempManage.Builder;
 using TempManage.Model;
+using TempManage.Utils;
 using Xunit;
 
 namespace TempManage.Tests
@@ -71,6 +75,7 @@ namespace TempManage.Tests
         {
             _box = box;
             _box.Take();
+            Directory.CreateDirectory(_db.Dir + "OutPut"); // as App.OnStartup does
             _server.Start();
             _server.AppSetting = new Setting { MailName = "logger@example.com", MailPassword = "secret", MailSMTP = "127.0.0.1", MailPort = box.Port };
         }
@@ -81,10 +86,45 @@ namespace TempManage.Tests
             _db.Dispose();
         }
 
-        [Fact]
-        public void Report_mail_goes_to_the_typed_address()
+        /// <summary>
+        /// A stored report with ten readings, loaded back as MainWindow shows it.
+        /// </summary>
+        private static Report StoredReport(DeviceType type, string deviceId)
         {
-            string errMsg = _server.SendMail("Cold room", "Readings attached", null, null, null, "qa@example.com", false, false);
+            var begin = DateTimeUtil.GetTimestamp(DateTime.Now.Date.AddDays(-1));
+            var report = new Report
+            {
+                DeviceID = deviceId,
+                DType = type,
+                FirmwareVersion = 101,
+                LogInterval = 60,
+                Description = "Trip of " + deviceId,
+                TemperatureAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 2, true, 8, 0, 0, 0, 0) },
+                HumidityAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 20, true, 80, 0, 0, 0, 0) },
+                TemperatureAlarmList1 = new List<AlarmSetting> { new AlarmSetting(true, -30, true, -10, 0, 0, 0, 0) },
+                Datas = Enumerable.Range(0, 10).Select(i => new TerminalData { CreateTime = begin + i * 60000L, Temperature = 4 + i % 3, Humidity = 40, Temperature1 = -18 }).ToList()
+            };
+            report.Generate();
+            AppServer._ReportDbService.Create(report);
+            var stored = AppServer._ReportDbService.GetReport(deviceId, report.SerialID);
+            stored.Generate();
+            return stored;
+        }
+
+        private static byte[] Content(MimeEntity attachment)
+        {
+            var stream = new MemoryStream();
+            ((MimePart)attachment).Content.DecodeTo(stream);
+            return stream.ToArray();
+        }
+
+        [Fact]
+        public void Report_mail_goes_to_the_typed_address_with_the_ticked_PDF_and_CSV()
+        {
+            Report report = StoredReport(DeviceType.TempU06L60, "U06000001");
+            string chart = new Builder.other.PngChartUtil(new BuilderOptions()).GeneratePngChart(_server, report);
+
+            string errMsg = _server.SendMail("Cold room", "Readings attached", report, chart, null, "qa@example.com", true, true);
 
             Assert.Equal("", errMsg);
             MimeMessage mail = Assert.Single(_box.Take());
@@ -92,6 +132,26 @@ namespace TempManage.Tests
             Assert.Equal("qa@example.com", mail.To.Mailboxes.Single().Address);
             Assert.Equal("Cold room", mail.Subject);
             Assert.Equal("Readings attached", mail.HtmlBody.TrimStart('\uFEFF'));
+            List<MimeEntity> files = mail.Attachments.ToList();
+            Assert.Equal(2, files.Count);
+            Assert.EndsWith(".pdf", files[0].ContentDisposition.FileName);
+            Assert.Equal(2, new PdfReader(Content(files[0])).NumberOfPages); // summary, data
+            Assert.EndsWith(".csv", files[1].ContentDisposition.FileName);
+            Assert.Contains("Trip of U06000001", Encoding.UTF8.GetString(Content(files[1])));
+        }
+
+        [Fact]
+        public void Report_mail_of_a_VELTEVEX801_with_only_PDF_ticked_carries_its_two_chart_PDF()
+        {
+            Report report = StoredReport(DeviceType.VELTEVEX801_L40, "V40000001");
+            string chart = new Builder.veltevex801.PngChartUtil(new BuilderOptions()).GeneratePngChart(_server, report);
+            string chart1 = new Builder.veltevex801.PngChartUtil(new BuilderOptions()).GeneratePngChart1(_server, report);
+
+            Assert.Equal("", _server.SendMail("Freezer", "", report, chart, chart1, "qa@example.com", true, false));
+
+            MimeEntity file = Assert.Single(Assert.Single(_box.Take()).Attachments);
+            Assert.EndsWith(".pdf", file.ContentDisposition.FileName);
+            Assert.Equal(3, new PdfReader(Content(file)).NumberOfPages); // summary, charts, data
         }
 
         [Fact]
@@ -117,7 +177,7 @@ namespace TempManage.Tests
         {
             _server.AppSetting.MailPort = SmtpBox.FreePort();
 
-            string errMsg = _server.SendMail("Cold room", "Readings attached", null, null, null, "qa@example.com", false, false);
+            string errMsg = _server.SendMail("Cold room", "Readings attached", new Report(), null, null, "qa@example.com", false, false);
 
             Assert.StartsWith("qa@example.com:", errMsg);
             Assert.Empty(_box.Take());
