@@ -712,7 +712,7 @@ namespace TempManage
         }
 
         /// <summary>
-        /// 报告邮件: the PDF and/or CSV as ticked, to receiveEmail over the program's mail server; returns the error text
+        /// Report e-mail: the report's PDF and/or CSV as ticked, to receiveEmail over the program's mail server; returns the error text
         /// </summary>
         public string SendMail(string subject, string contents, Report report, string chartPngPath, string chartPngPath1, string receiveEmail, bool pdf, bool csv)
         {
