@@ -716,19 +716,26 @@ namespace TempManage
         /// </summary>
         public string SendMail(string subject, string contents, Report report, string chartPngPath, string chartPngPath1, string receiveEmail, bool pdf, bool csv)
         {
-            List<string> filesUrl = new List<string>();
-            bool veltevex801 = report.DType == DeviceType.VELTEVEX801_L40;
-            if (pdf)
+            try
             {
-                filesUrl.Add(veltevex801 ? new Builder.veltevex801.PdfBuilder(new Builder.BuilderOptions()).GeneratePDF(this, report, new string[] { chartPngPath, chartPngPath1 }) : new Builder.other.PdfBuilder(new Builder.BuilderOptions()).GeneratePDF(this, report, chartPngPath));
+                List<string> filesUrl = new List<string>();
+                bool veltevex801 = report.DType == DeviceType.VELTEVEX801_L40;
+                if (pdf)
+                {
+                    filesUrl.Add(veltevex801 ? new Builder.veltevex801.PdfBuilder(new Builder.BuilderOptions()).GeneratePDF(this, report, new string[] { chartPngPath, chartPngPath1 }) : new Builder.other.PdfBuilder(new Builder.BuilderOptions()).GeneratePDF(this, report, chartPngPath));
+                }
+                if (csv)
+                {
+                    filesUrl.Add(veltevex801 ? new Builder.veltevex801.CsvBuilder(new Builder.BuilderOptions()).GenerateCSV(this, report, false) : new Builder.other.CsvBuilder(new Builder.BuilderOptions()).GenerateCSV(this, report, false));
+                }
+                string errMsg;
+                EmailHelper.ToSendEmail(subject, contents, filesUrl, AppSetting.MailName, AppSetting.MailPassword, AppSetting.MailSMTP, AppSetting.MailPort, AppSetting.MailSSL, receiveEmail, out errMsg);
+                return errMsg;
             }
-            if (csv)
+            catch (Exception ex)
             {
-                filesUrl.Add(veltevex801 ? new Builder.veltevex801.CsvBuilder(new Builder.BuilderOptions()).GenerateCSV(this, report, false) : new Builder.other.CsvBuilder(new Builder.BuilderOptions()).GenerateCSV(this, report, false));
+                return ex.Message;
             }
-            string errMsg;
-            EmailHelper.ToSendEmail(subject, contents, filesUrl, AppSetting.MailName, AppSetting.MailPassword, AppSetting.MailSMTP, AppSetting.MailPort, AppSetting.MailSSL, receiveEmail, out errMsg);
-            return errMsg;
         }
 
         public string GetDateTimeFormat()

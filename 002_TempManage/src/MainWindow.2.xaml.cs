@@ -324,29 +324,6 @@ namespace TempManage
 
             Loaded += MainWindow_Loaded;
 
-            Task.Factory.StartNew(() =>
-            {
-                if (AppServer.LoginUser != null && _AppServer.FDASetting != null)
-                {
-                    if (DateTimeUtil.GetTimestamp(DateTime.Now) - AppServer.LoginUser.LastUpdatePassword > _AppServer.FDASetting.PasswordExpireTime * 24L * 3600 * 1000)
-                    {
-                        this.Dispatcher.BeginInvoke((Action)(() =>
-                        {
-                            if (MessageBox.Show(String.Format(Properties.Resources.l_425, _AppServer.FDASetting.PasswordExpireTime), Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-                            {
-                                var win = new UserInfoWindow(_AppServer);
-                                if (win.ShowDialog() == true)
-                                {
-                                    IsRestart = true;
-                                    System.Windows.Forms.Application.Restart();
-                                    System.Windows.Application.Current.Shutdown();
-                                }
-                            }
-                        }));
-                    }
-                }
-            });
-
             bool isloginProtection = false;//只能触发一次
 
             _Timer = new System.Timers.Timer(1000);//实例化Timer类，设置间隔时间为1000毫秒(1秒)
@@ -450,6 +427,29 @@ namespace TempManage
                 fdasetting = new FDASetting();
             }
             _AppServer.FDASetting = fdasetting;
+
+            Task.Factory.StartNew(() =>
+            {
+                if (AppServer.LoginUser != null && _AppServer.FDASetting != null)
+                {
+                    if (DateTimeUtil.GetTimestamp(DateTime.Now) - AppServer.LoginUser.LastUpdatePassword > _AppServer.FDASetting.PasswordExpireTime * 24L * 3600 * 1000)
+                    {
+                        this.Dispatcher.BeginInvoke((Action)(() =>
+                        {
+                            if (MessageBox.Show(String.Format(Properties.Resources.l_425, _AppServer.FDASetting.PasswordExpireTime), Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                            {
+                                var win = new UserInfoWindow(_AppServer);
+                                if (win.ShowDialog() == true)
+                                {
+                                    IsRestart = true;
+                                    System.Windows.Forms.Application.Restart();
+                                    System.Windows.Application.Current.Shutdown();
+                                }
+                            }
+                        }));
+                    }
+                }
+            });
 
             if (!_AppServer.AppSetting.FDA)
             {

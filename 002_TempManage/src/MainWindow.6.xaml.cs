@@ -336,6 +336,7 @@ namespace TempManage
                     Report newReport = (Report)report.Clone();
                     newReport.Datas = new List<TerminalData>();
                     newReport.MKT = -1000d;
+                    newReport.MKT1 = -1000d;
                     foreach (var data in report.Datas)
                     {
                         if(data.CreateTime >= w.BeginTime && data.CreateTime < w.EndTime)

@@ -208,11 +208,13 @@ namespace TempManage.Tests
         }
 
         [Fact]
-        public void Csv_OutsideFdaMode_LeavesOutEndorsementsAndLog()
+        public void Csv_OfAFahrenheitReportOutsideFdaMode_HeadsReadingsInFAndLeavesOutEndorsementsAndLog()
         {
             _app.AppSetting.FDA = false;
             var report = StoredReport(DeviceType.TempU06L60, "U06000005");
+            report.TemperatureUnit = 1;
             var text = File.ReadAllText(new Builder.other.CsvBuilder(new BuilderOptions()).GenerateCSV(_app, report, false));
+            Assert.Contains(Properties.Resources.l_075 + "(F)," + Properties.Resources.l_076, text);
             Assert.Contains(_app.GetDateTime(report.Datas.Last().CreateTime).Replace(' ', ','), text);
             Assert.DoesNotContain("Approved", text);
             Assert.DoesNotContain("Exported U06000005", text);

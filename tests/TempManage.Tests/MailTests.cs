@@ -173,13 +173,15 @@ namespace TempManage.Tests
         }
 
         [Fact]
-        public void A_mail_server_that_is_not_there_gives_the_error_in_errMsg()
+        public void A_mail_server_that_is_not_there_or_not_set_gives_the_error_in_errMsg()
         {
             _server.AppSetting.MailPort = SmtpBox.FreePort();
 
             string errMsg = _server.SendMail("Cold room", "Readings attached", new Report(), null, null, "qa@example.com", false, false);
 
             Assert.StartsWith("qa@example.com:", errMsg);
+            _server.AppSetting.MailSMTP = "";
+            Assert.NotEmpty(_server.SendMail("Cold room", "Readings attached", new Report(), null, null, "qa@example.com", false, false));
             Assert.Empty(_box.Take());
         }
     }

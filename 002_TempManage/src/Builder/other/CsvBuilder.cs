@@ -38,6 +38,8 @@ namespace TempManage.Builder.other
                     throw new Exception("report is null");
                 _AppServer = appServer;
                 _Report = report;
+                TemperatureUnit = AppServer.GetTemperatureUnit(_Report.TemperatureUnit);
+                TemperatureUnit = TemperatureUnit.Replace("℃", "C").Replace("℉", "F");
 
                 var fileName = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
                 var filePath = AppServer.AppDataPath + @"OutPut\" + fileName + ".csv";
