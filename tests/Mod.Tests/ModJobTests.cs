@@ -145,7 +145,7 @@ namespace ModTests
         }
 
         [Fact]
-        public void HoldingTheLockKeysWhilePressingASlotLocksItAndLockedSlotsTakeTheConfiguredColours()
+        public void HoldingTheLockKeysWhilePressingASlotLocksItInItsWindowAndLockedSlotsTakeTheConfiguredColours()
         {
             var game = new ModGame();
             LockesSlotsPatches.quickLockHotkeys = new[] { KeyCode.LeftAlt };
@@ -181,6 +181,17 @@ namespace ModTests
             slots[1].updateBorderColor();
             Assert.Equal(new Color32(0, 255, 0, 255), slots[0].selectionBorderColor);
             Assert.Equal(XUiC_ItemStack.normalBorderColor, slots[1].selectionBorderColor);
+
+            var loot = new XUiC_LootContainer();
+            for (int i = 0; i < 3; i++)
+            {
+                loot.Children.Add(new XUiC_ItemStack { xui = game.Xui });
+            }
+            var lootControls = new XUiC_ContainerStandardControls();
+            new XUiC_LootWindow { Children = { loot, lootControls } }.Init();
+            ((XUiC_ItemStack)loot.GetItemStackControllers()[2]).Pressed(0);
+            Assert.Equal(new[] { false, false, true }, lootControls.LockedSlots);
+            Assert.Equal(new[] { true, false }, controls.LockedSlots);
         }
 
         [Fact]

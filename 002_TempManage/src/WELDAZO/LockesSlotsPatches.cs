@@ -109,9 +109,7 @@ namespace WELDAZO
                         }
                         (_sender as XUiC_ItemStack).UserLockedSlot = !(_sender as XUiC_ItemStack).UserLockedSlot;
                         XUiC_ItemStack xUiC_ItemStack = _sender as XUiC_ItemStack;
-                        // Passes the backpack's controls, not vehicleControls, so the vehicle
-                        // window is refreshed with the player grid's control set.
-                        __instance.UpdateLockedSlots(playerControls);
+                        __instance.UpdateLockedSlots(vehicleControls);
                         xUiC_ItemStack.xui.PlayMenuClickSound();
                     };
                 }
@@ -149,8 +147,7 @@ namespace WELDAZO
                         }
                         (_sender as XUiC_ItemStack).UserLockedSlot = !(_sender as XUiC_ItemStack).UserLockedSlot;
                         XUiC_ItemStack xUiC_ItemStack = _sender as XUiC_ItemStack;
-                        // Passes playerControls here too, the same as the vehicle handler.
-                        __instance.UpdateLockedSlots(playerControls);
+                        __instance.UpdateLockedSlots(lootControls);
                         xUiC_ItemStack.xui.PlayMenuClickSound();
                     };
                 }
