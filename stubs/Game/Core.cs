@@ -161,11 +161,8 @@ public class GameManager
 
 public class GameStateManager
 {
-    public bool bStarted;
-
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void StartGame(bool _offline)
     {
-        bStarted = true;
     }
 }

@@ -165,8 +165,6 @@ public class ItemStack
     public ItemStack Clone() => new ItemStack(itemValue.Clone(), count);
 
     public bool IsEmpty() => count < 1 || itemValue.type == 0;
-
-    public override string ToString() => $"{count} x {itemValue.ItemClass?.Name ?? itemValue.type.ToString()}";
 }
 
 public class MaterialBlock

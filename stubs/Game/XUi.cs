@@ -29,7 +29,6 @@ public class XUiController
     public XUiWindowGroup WindowGroup;
     public XUiView ViewComponent;
     public readonly List<XUiController> Children = new List<XUiController>();
-    public bool IsOpen;
 
     public event XUiEvent_OnPressEventHandler OnPress;
 
@@ -63,9 +62,13 @@ public class XUiController
         foreach (XUiController child in Children) child.Init();
     }
 
-    public virtual void OnOpen() => IsOpen = true;
+    public virtual void OnOpen()
+    {
+    }
 
-    public virtual void OnClose() => IsOpen = false;
+    public virtual void OnClose()
+    {
+    }
 }
 
 public class XUi
@@ -83,10 +86,9 @@ public class XUi
 
 public class GUIWindowManager
 {
-    public readonly List<string> openWindows = new List<string>();
-
-    public void Open(string _windowName, bool _bModal, bool _bIsNotEscClosable = false, bool _bCloseAllOpenWindows = true) =>
-        openWindows.Add(_windowName);
+    public void Open(string _windowName, bool _bModal, bool _bIsNotEscClosable = false, bool _bCloseAllOpenWindows = true)
+    {
+    }
 }
 
 public class LocalPlayerUI
@@ -107,13 +109,8 @@ public class TimerEventData
 
 public class XUiC_Timer : XUiController
 {
-    public float timeLeft;
-    public TimerEventData eventData;
-
     public void SetTimer(float _time, TimerEventData _eventData)
     {
-        timeLeft = _time;
-        eventData = _eventData;
     }
 }
 

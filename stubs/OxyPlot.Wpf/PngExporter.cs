@@ -6,9 +6,9 @@ namespace OxyPlot.Wpf
 {
     public class PngExporter
     {
-        public int Width { get; set; } = 700;
+        public int Width { get; set; }
 
-        public int Height { get; set; } = 400;
+        public int Height { get; set; }
 
         public void ExportToFile(IPlotModel model, string fileName)
         {

@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
-        LeftShift = 304,
         LeftControl = 306,
         LeftAlt = 308
     }
@@ -28,8 +26,6 @@ namespace UnityEngine
         {
             this.r = r; this.g = g; this.b = b; this.a = a;
         }
-
-        public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 
     public struct Vector3
