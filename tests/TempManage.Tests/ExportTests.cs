@@ -42,28 +42,7 @@ namespace TempManage.Tests
         /// </summary>
         private Report StoredReport(DeviceType type, string deviceId)
         {
-            var begin = DateTimeUtil.GetTimestamp(DateTime.Now.Date.AddDays(-2));
-            var report = new Report
-            {
-                DeviceID = deviceId,
-                DType = type,
-                FirmwareVersion = 101,
-                LogInterval = 60,
-                Description = "Trip of " + deviceId,
-                TemperatureAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 2, true, 8, 0, 0, 0, 0) },
-                HumidityAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 20, true, 80, 0, 0, 0, 0) },
-                TemperatureAlarmList1 = new List<AlarmSetting> { new AlarmSetting(true, -30, true, -10, 0, 0, 0, 0) },
-                Datas = Enumerable.Range(0, Readings).Select(i => new TerminalData
-                {
-                    CreateTime = begin + i * 60000L,
-                    Temperature = 4 + (i % 50 == 25 ? 6 : i % 3),
-                    Humidity = 40 + i % 7,
-                    Temperature1 = -18 - i % 4
-                }).ToList()
-            };
-            report.Generate();
-            AppServer._ReportDbService.Create(report);
-            var stored = AppServer._ReportDbService.GetReport(deviceId, report.SerialID);
+            var stored = TempDb.StoreReport(type, deviceId, Readings);
 
             AppServer._FdaDbService.UserAdd(new User { UserName = "qa" + deviceId, FullName = "Quality " + deviceId, Password = "x" });
             var user = AppServer._FdaDbService.GetUserByName("qa" + deviceId);

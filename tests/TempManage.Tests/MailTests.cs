@@ -86,31 +86,6 @@ namespace TempManage.Tests
             _db.Dispose();
         }
 
-        /// <summary>
-        /// A stored report with ten readings, loaded back as MainWindow shows it.
-        /// </summary>
-        private static Report StoredReport(DeviceType type, string deviceId)
-        {
-            var begin = DateTimeUtil.GetTimestamp(DateTime.Now.Date.AddDays(-1));
-            var report = new Report
-            {
-                DeviceID = deviceId,
-                DType = type,
-                FirmwareVersion = 101,
-                LogInterval = 60,
-                Description = "Trip of " + deviceId,
-                TemperatureAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 2, true, 8, 0, 0, 0, 0) },
-                HumidityAlarmList = new List<AlarmSetting> { new AlarmSetting(true, 20, true, 80, 0, 0, 0, 0) },
-                TemperatureAlarmList1 = new List<AlarmSetting> { new AlarmSetting(true, -30, true, -10, 0, 0, 0, 0) },
-                Datas = Enumerable.Range(0, 10).Select(i => new TerminalData { CreateTime = begin + i * 60000L, Temperature = 4 + i % 3, Humidity = 40, Temperature1 = -18 }).ToList()
-            };
-            report.Generate();
-            AppServer._ReportDbService.Create(report);
-            var stored = AppServer._ReportDbService.GetReport(deviceId, report.SerialID);
-            stored.Generate();
-            return stored;
-        }
-
         private static byte[] Content(MimeEntity attachment)
         {
             var stream = new MemoryStream();
@@ -121,7 +96,8 @@ namespace TempManage.Tests
         [Fact]
         public void Report_mail_goes_to_the_typed_address_with_the_ticked_PDF_and_CSV()
         {
-            Report report = StoredReport(DeviceType.TempU06L60, "U06000001");
+            Report report = TempDb.StoreReport(DeviceType.TempU06L60, "U06000001", 10);
+            report.Generate();
             string chart = new Builder.other.PngChartUtil(new BuilderOptions()).GeneratePngChart(_server, report);
 
             string errMsg = _server.SendMail("Cold room", "Readings attached", report, chart, null, "qa@example.com", true, true);
@@ -143,7 +119,8 @@ namespace TempManage.Tests
         [Fact]
         public void Report_mail_of_a_VELTEVEX801_with_only_PDF_ticked_carries_its_two_chart_PDF()
         {
-            Report report = StoredReport(DeviceType.VELTEVEX801_L40, "V40000001");
+            Report report = TempDb.StoreReport(DeviceType.VELTEVEX801_L40, "V40000001", 10);
+            report.Generate();
             string chart = new Builder.veltevex801.PngChartUtil(new BuilderOptions()).GeneratePngChart(_server, report);
             string chart1 = new Builder.veltevex801.PngChartUtil(new BuilderOptions()).GeneratePngChart1(_server, report);
 
