@@ -669,11 +669,12 @@ namespace TempManage
                 // Returning true lets btnSubmit_Click set DialogResult, which closes the dialog.
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             // Reached only after an exception, for example when a box holds text that is not a
-            // number. No warning is shown on this path.
+            // number. The exception message is shown as a warning on this path.
             return false;
         }
         /// <summary>
