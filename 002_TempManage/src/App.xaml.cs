@@ -77,7 +77,10 @@ namespace TempManage
                     Directory.CreateDirectory(AppServer.AppDataPath + "Logs\\");
                 }
             }
-            catch(Exception) { }
+            catch(Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
             string lang = "en-US";
             Setting appSetting = AppConfigUtil.GetAppSettingConfigFile();
             if(appSetting != null)
