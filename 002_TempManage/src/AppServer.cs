@@ -31,7 +31,7 @@ namespace TempManage
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -94,7 +94,7 @@ namespace TempManage
             }
             catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -299,17 +299,21 @@ namespace TempManage
 
 
         private bool IsFinding = false;
+        private readonly object _FindLock = new object();
         private void IsFindDevice()
         {
             if (IsConnected)
             {
                 return;
             }
-            if (IsFinding)
+            lock (_FindLock)
             {
-                return;
+                if (IsFinding)
+                {
+                    return;
+                }
+                IsFinding = true;
             }
-            IsFinding = true;
 
             new Task(() =>
             {
