@@ -60,6 +60,7 @@ namespace TempManage.Builder
 
         public string GeneratePDF(AppServer appServer, Report report, string pdfChart)
         {
+            FileStream outputStream = null;
             try
             {
                 if (appServer == null)
@@ -85,7 +86,7 @@ namespace TempManage.Builder
                 {
                     PdfChart = pdfChart;
                 }
-                if (report.DataCount > 0)
+                if (report.DataCount > 0 && Options.IsShowDataList)
                 {
                     Pdf_Data = ((report.DataCount % (Pdf_Row_Size * Pdf_Data_Column_Size) > 0) ? (report.DataCount / (Pdf_Row_Size * Pdf_Data_Column_Size) + 1) : (report.DataCount / (Pdf_Row_Size * Pdf_Data_Column_Size)));
                     TerminalDatas = new List<TerminalData>[Pdf_Data];
@@ -147,7 +148,7 @@ namespace TempManage.Builder
                 MemoryStream[] array3 = GeneratePDF_SystemLog();
                 string text = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
                 string text2 = AppServer.AppDataPath + "OutPut\\" + text + ".pdf";
-                FileStream outputStream = new FileStream(text2, FileMode.Create);
+                outputStream = new FileStream(text2, FileMode.Create);
                 Document document = new Document();
                 PdfCopy pdfCopy = new PdfCopy(document, outputStream);
                 document.Open();
@@ -188,6 +189,12 @@ namespace TempManage.Builder
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogFile.Error, "PdfUtil GeneratePDF => " + ex.StackTrace + ex.Message);
+                if (outputStream != null)
+                {
+                    string name = outputStream.Name;
+                    outputStream.Dispose();
+                    File.Delete(name);
+                }
                 return null;
             }
         }
@@ -444,7 +451,7 @@ namespace TempManage.Builder
                 }
                 else
                 {
-                    acroFields.SetField("txtPageIndex", "1/1");
+                    acroFields.SetField("txtPageIndex", "1/" + GetPdf_PageSize());
                 }
                 pdfStamper.FormFlattening = true;
                 pdfStamper.Close();
@@ -829,9 +836,11 @@ namespace TempManage.Builder
                 string text = outFilePath;
                 if (!string.IsNullOrEmpty(text))
                 {
-                    PdfDocument pdfDocument = new PdfDocument();
-                    pdfDocument.LoadFromFile(text);
-                    pdfDocument.Print();
+                    using (PdfDocument pdfDocument = new PdfDocument())
+                    {
+                        pdfDocument.LoadFromFile(text);
+                        pdfDocument.Print();
+                    }
                 }
             }
             catch (Exception ex)
