@@ -140,6 +140,19 @@ namespace TempManage.Tests
         }
 
         [Fact]
+        public void Pdf_WithoutTheDataList_NumbersItsPagesOfThree()
+        {
+            var report = StoredReport(DeviceType.TempU06L60, "U06000008");
+            var chart = new Builder.other.PngChartUtil(new BuilderOptions()).GeneratePngChart(_app, report);
+            var path = new Builder.other.PdfBuilder(new BuilderOptions { IsShowDataList = false }).GeneratePDF(_app, report, chart);
+
+            var pdf = new PdfReader(path);
+            Assert.Equal(3, pdf.NumberOfPages); // summary, endorsements, audit log
+            Assert.Contains("\n1/3\n", "\n" + PageText(pdf, 1));
+            Assert.Contains("\n3/3\n", "\n" + PageText(pdf, 3));
+        }
+
+        [Fact]
         public void Pdf_Veltevex801_AddsChartPageAndSecondChannel()
         {
             var report = StoredReport(DeviceType.VELTEVEX801_L40, "V40000002");

@@ -85,7 +85,7 @@ namespace TempManage.Builder.other
 					PdfChart = pdfChart;
 				}
 				int totalCount = 0;
-				if (report.DataCount > 0)
+				if (report.DataCount > 0 && Options.IsShowDataList)
 				{
 					Pdf_Data = ((report.DataCount % (Pdf_Row_Size * Pdf_Data_Column_Size) > 0) ? (report.DataCount / (Pdf_Row_Size * Pdf_Data_Column_Size) + 1) : (report.DataCount / (Pdf_Row_Size * Pdf_Data_Column_Size)));
 					TerminalDatas = new List<TerminalData>[Pdf_Data];
@@ -148,6 +148,8 @@ namespace TempManage.Builder.other
 				string guid = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
 				string filePathTmp2 = AppServer.AppDataPath + "OutPut\\" + guid + ".pdf";
 				FileStream fstmp = new FileStream(filePathTmp2, FileMode.Create);
+				try
+				{
 				Document doctmp = new Document();
 				PdfCopy copytmp = new PdfCopy(doctmp, fstmp);
 				doctmp.Open();
@@ -182,6 +184,13 @@ namespace TempManage.Builder.other
 					}
 				}
 				doctmp.Close();
+				}
+				catch
+				{
+					fstmp.Dispose();
+					File.Delete(filePathTmp2);
+					throw;
+				}
 				outFilePath = filePathTmp2;
 				return filePathTmp2;
 			}
@@ -443,7 +452,7 @@ namespace TempManage.Builder.other
 				}
 				else
 				{
-					form.SetField("txtPageIndex", "1/1");
+					form.SetField("txtPageIndex", "1/" + GetPdf_PageSize());
 				}
 				ps.FormFlattening = true;
 				ps.Close();
