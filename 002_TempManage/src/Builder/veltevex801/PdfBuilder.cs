@@ -119,7 +119,7 @@ namespace TempManage.Builder.veltevex801
 
                 this.PdfCharts = pdfChart;
 
-                if (report.DataCount > 0)
+                if (report.DataCount > 0 && Options.IsShowDataList)
                 {
                     Pdf_Data_PageSize = (int)Math.Ceiling((double)report.DataCount / (double)(Pdf_Row_Size * Pdf_Data_Column_Size));
                     TerminalDatas = new List<TerminalData>[Pdf_Data_PageSize];
@@ -197,7 +197,8 @@ namespace TempManage.Builder.veltevex801
                 string outFile = AppServer.AppDataPath + "OutPut\\" + FileName + ".pdf";
 
                 //最終結果集 
-                FileStream fs = new FileStream(outFile, FileMode.Create);
+                using (FileStream fs = new FileStream(outFile, FileMode.Create))
+                {
 
                 Document doc = new Document();
                 PdfCopy pdfCopy = new PdfCopy(doc, fs);
@@ -246,6 +247,7 @@ namespace TempManage.Builder.veltevex801
                 }
 
                 doc.Close();
+                }
 
                 outFilePath = outFile;
 
@@ -601,7 +603,7 @@ namespace TempManage.Builder.veltevex801
                 }
                 else
                 {
-                    form.SetField("txtPageIndex", "1/" + 1);
+                    form.SetField("txtPageIndex", "1/" + GetPdf_PageSize());
                 }
                 pdfStamper.FormFlattening = true;
                 pdfStamper.Close();
