@@ -46,7 +46,7 @@ namespace TempManage.Database
                 string retsql = string.Format("select * from [" + safeTabName + "] where ( CreateTime > {0} and CreateTime < {1} )", beginTime, endTime);
                 if (!string.IsNullOrEmpty(tsql_where))
                 {
-                    retsql = retsql + " and " + tsql_where;
+                    retsql = retsql + " and ( " + tsql_where + " )";
                 }
 
                 retsql = retsql + " order by CreateTime asc";
@@ -61,7 +61,7 @@ namespace TempManage.Database
                 viewsql = string.Format(" select count(*) from [" + safeTabName + "] where ( CreateTime > {0} and CreateTime < {1} )", beginTime, endTime);
                 if (!string.IsNullOrEmpty(tsql_where))
                 {
-                    viewsql = viewsql + " and " + tsql_where;
+                    viewsql = viewsql + " and ( " + tsql_where + " )";
                 }
 
                 DataSet ds = SQLiteHelper.ExecuteDataSet(DatabaseName, retsql);
