@@ -140,7 +140,7 @@ namespace TempManage.Tests
             Assert.Equal(1, _server.DelReports(new[] { a2.ID }));
             Assert.Equal(new[] { a1.ID, a3.ID }, _server.GetReports(1, 10, 0, long.MaxValue, "DeviceID = 'DEV-A'", out total).Select(r => r.ID));
             Assert.Equal(2, total);
-            Assert.Equal(0, _server.GetReport(a2.ID).ID);
+            Assert.Null(_server.GetReport(a2.ID));
             Assert.Null(new TerminalDataDbService("TerminalData_DEV-A-000002").GetTerminalDatas());
         }
 

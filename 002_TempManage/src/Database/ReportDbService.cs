@@ -148,6 +148,7 @@ namespace TempManage.Database
             catch (Exception ex)
             {
                 LogHelper.WriteLog(LogFile.Error, "" + this.GetType().ToString() + " Create ex:" + ex.StackTrace + ex.Message);
+                return null;
             }
             return tableName;
         }
@@ -264,8 +265,9 @@ namespace TempManage.Database
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, " GetLastReport ex:" + ex.StackTrace + ex.Message);
             }
             return null;
         }
@@ -277,6 +279,8 @@ namespace TempManage.Database
                 var report = new Report();
                 string sql_Query = "select * from [" + TableName + "] where id = " + id.ToString() + " and IsDelete = 0";
                 DataSet dataSet = SQLiteHelper.ExecuteDataSet(this.DatabaseName, sql_Query);
+                if (dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)
+                    return null;
                 if (dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
                 {
                     foreach (DataRow row in dataSet.Tables[0].Rows)
@@ -336,6 +340,8 @@ namespace TempManage.Database
                 var report = new Report();
                 string sql_Query = "select * from [" + TableName + "] where DeviceID = '" + EscapeSql(deviceId) + "' and SerialID = '" + EscapeSql(serialID) + "' and IsDelete = 0";
                 DataSet dataSet = SQLiteHelper.ExecuteDataSet(this.DatabaseName, sql_Query);
+                if (dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)
+                    return null;
                 if (dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count > 0)
                 {
                     foreach (DataRow row in dataSet.Tables[0].Rows)
@@ -497,8 +503,9 @@ namespace TempManage.Database
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, " DelReport ex:" + ex.StackTrace + ex.Message);
             }
             return false;
         }
