@@ -83,6 +83,7 @@ namespace TempManage.Database
                 return null;
 
             string tableName = null;
+            CultureInfo originalCulture = Thread.CurrentThread.CurrentCulture;
             try
             {
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
@@ -149,6 +150,10 @@ namespace TempManage.Database
             {
                 LogHelper.WriteLog(LogFile.Error, "" + this.GetType().ToString() + " Create ex:" + ex.StackTrace + ex.Message);
                 return null;
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = originalCulture;
             }
             return tableName;
         }

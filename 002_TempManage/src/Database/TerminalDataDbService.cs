@@ -37,6 +37,7 @@ namespace TempManage.Database {
         }
 
         public void Add(List<TerminalData> terminalDatas) {
+            CultureInfo originalCulture = Thread.CurrentThread.CurrentCulture;
             try {
                 //设置线程为美国区域
                 Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
@@ -94,6 +95,8 @@ namespace TempManage.Database {
                 }
             } catch (Exception ex) {
                 LogHelper.WriteLog(LogFile.Error, GetType().ToString() + " Insert ex:" + ex.StackTrace + ex.Message);
+            } finally {
+                Thread.CurrentThread.CurrentCulture = originalCulture;
             }
         }
 
