@@ -51,9 +51,9 @@ namespace TempManage.FDA
 
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
-            // Checks the raw text for empty before trimming. The window stays open after the error
+            // Rejects text that is empty or only whitespace. The window stays open after the error
             // message so the user can type a name.
-            if(string.IsNullOrEmpty(txtEndorsementName.Text.ToString()))
+            if(string.IsNullOrWhiteSpace(txtEndorsementName.Text.ToString()))
             {
                 MessageBox.Show(TempManage.Properties.Resources.l_328, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 return;
