@@ -93,7 +93,7 @@ namespace TempManage.FDA
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -332,13 +332,14 @@ namespace TempManage.FDA
                     {
                         userPermission[l.ID] = 1;
                     }
-                    _FdaService.UserPermissions(selectid, userPermission);
+                    if (!_FdaService.UserPermissions(selectid, userPermission)) throw new Exception(Properties.Resources.l_173);
                     AppServer.InSystemLog(LogType.System, OP.PermissionUpdate, string.Format(Properties.Resources.l_389, model.UserName));
                 }
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                ShowPermissionList();
             }
         }
 
@@ -370,13 +371,14 @@ namespace TempManage.FDA
                     {
                         userPermission[l.ID] = 1;
                     }
-                    _FdaService.UserPermissions(selectid, userPermission);
+                    if (!_FdaService.UserPermissions(selectid, userPermission)) throw new Exception(Properties.Resources.l_173);
                     AppServer.InSystemLog(LogType.System, OP.PermissionUpdate, string.Format(Properties.Resources.l_389, model.UserName));
                 }
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                ShowPermissionList();
             }
         }
 
@@ -408,13 +410,14 @@ namespace TempManage.FDA
                     {
                         userPermission[l.ID] = 1;
                     }
-                    _FdaService.UserPermissions(selectid, userPermission);
+                    if (!_FdaService.UserPermissions(selectid, userPermission)) throw new Exception(Properties.Resources.l_173);
                     AppServer.InSystemLog(LogType.System, OP.PermissionUpdate, string.Format(Properties.Resources.l_389, model.UserName));
                 }
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                ShowPermissionList();
             }
         }
 
@@ -446,13 +449,14 @@ namespace TempManage.FDA
                     {
                         userPermission[l.ID] = 1;
                     }
-                    _FdaService.UserPermissions(selectid, userPermission);
+                    if (!_FdaService.UserPermissions(selectid, userPermission)) throw new Exception(Properties.Resources.l_173);
                     AppServer.InSystemLog(LogType.System, OP.PermissionUpdate, string.Format(Properties.Resources.l_389, model.UserName));
                 }
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                ShowPermissionList();
             }
         }
 
@@ -586,18 +590,28 @@ namespace TempManage.FDA
                     for (int i = 0; i < this.DataGridEndorsement.Items.Count; i++)
                     {
                         DataGridRow row = (DataGridRow)this.DataGridEndorsement.ItemContainerGenerator.ContainerFromIndex(i);
+                        if (row == null)
+                        {
+                            DataGridEndorsement item = this.DataGridEndorsement.Items[i] as DataGridEndorsement;
+                            if (item != null && item.IsChecked == true)
+                            {
+                                selectnewids.Add(item.ID);
+                            }
+                            continue;
+                        }
                         if ((this.DataGridEndorsement.Columns[0].GetCellContent(row) as System.Windows.Controls.CheckBox).IsChecked == true)
                         {
                             selectnewids.Add(Convert.ToInt32((this.DataGridEndorsement.Columns[1].GetCellContent(row) as TextBlock).Text));
                         }
                     }
-                    _FdaService.UserEndorsements(selectid, selectnewids.ToArray());
+                    if (!_FdaService.UserEndorsements(selectid, selectnewids.ToArray())) throw new Exception(Properties.Resources.l_173);
                     AppServer.InSystemLog(LogType.System, OP.EndorsementAssign, string.Format(Properties.Resources.l_394, model.UserName));
                 }
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                ShowEndorsementList();
             }
         }
 
@@ -664,6 +678,10 @@ namespace TempManage.FDA
                     MessageBox.Show(Properties.Resources.l_397, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Warning, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
                 }
+                if (MessageBox.Show(Properties.Resources.l_398, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
+                {
+                    return;
+                }
                 _FDASetting.MailName = txtEmailName.Text;
                 if (!string.IsNullOrEmpty(txtEmailPassword.Password))
                 {
@@ -680,10 +698,6 @@ namespace TempManage.FDA
                 }
                 _FDASetting.MailPort = Convert.ToInt32(txtEmailPort.Text);
                 _FDASetting.ToMailName = txtToEmailName.Text;
-                if (MessageBox.Show(Properties.Resources.l_398, Properties.Resources.l_146, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
-                {
-                    return;
-                }
                 if (SaveSetting())
                 {
                     System.Windows.MessageBox.Show(Properties.Resources.l_172, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
