@@ -44,7 +44,7 @@ namespace TempManage.FDA
 
             if (m == null)
             {
-                DialogResult = false;
+                Loaded += (s, ev) => DialogResult = false;
                 return;
             }
 
