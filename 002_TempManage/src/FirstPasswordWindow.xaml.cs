@@ -25,7 +25,7 @@ namespace TempManage
         {
             try
             {
-                if (!System.Text.RegularExpressions.Regex.IsMatch(txtPassword.Password.ToString(), "(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace))
+                if (!System.Text.RegularExpressions.Regex.IsMatch(txtPassword.Password.ToString(), @"\A(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}\z", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace))
                 {
                     MessageBox.Show(Properties.Resources.l_319, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
@@ -60,9 +60,9 @@ namespace TempManage
                     MessageBox.Show(Properties.Resources.l_323, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
     }
