@@ -60,7 +60,7 @@ namespace TempManage
 
                 #region 判断用户
                 string userName = txtUserName.Text.Trim();
-                string password = txtPassword.Password.Trim();
+                string password = txtPassword.Password;
 
                 User user = _FdaService.GetUserByName(userName);
                 if (user == null)
