@@ -262,7 +262,7 @@ namespace TempManage
             var min = (int)((t - hour * 60 * 60) / 60);
             var sec = (int)(t - hour * 60 * 60) - min * 60;
             var day = 0;
-            if (hour > 24)
+            if (hour >= 24)
             {
                 day = (int)(hour / 24);
                 hour -= (int)(day * 24);
@@ -361,8 +361,10 @@ namespace TempManage
                     gdChart1.Visibility = Visibility.Hidden;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error,
+                    MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -423,8 +425,10 @@ namespace TempManage
 
                 dgReportData.Items.Refresh();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error,
+                    MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -678,8 +682,10 @@ namespace TempManage
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show(e.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error,
+                    MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
