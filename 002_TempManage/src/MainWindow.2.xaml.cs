@@ -502,19 +502,19 @@ namespace TempManage
 
             try
             {
-                string[] _temp = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString().TrimEnd('0').TrimEnd('.').Split('.');
+                string[] _temp = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours.ToString(CultureInfo.InvariantCulture).Split('.');
                 if (_temp.Length > 1)
                 {
                     _TimeZone = Convert.ToInt32(_temp[0]);
-                    _TimeZone_Min = Convert.ToInt32(Convert.ToInt32(_temp[1].PadRight(2, '0')) * 0.6d);
+                    _TimeZone_Min = (_temp[0].StartsWith("-") ? -1 : 1) * Convert.ToInt32(Convert.ToInt32(_temp[1].PadRight(2, '0')) * 0.6d);
                 }
                 else
                 {
                     _TimeZone = Convert.ToInt32(_temp[0]);
                 }
 
-                cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone.ToString();
-                cbbTimeZoneMinute.SelectedValue = _TimeZone_Min.ToString().PadLeft(2, '0');
+                cbbTimeZone.SelectedValue = _TimeZone > 0 ? "+" + _TimeZone.ToString() : _TimeZone == 0 ? "UTC" : _TimeZone.ToString();
+                cbbTimeZoneMinute.SelectedValue = Math.Abs(_TimeZone_Min).ToString().PadLeft(2, '0');
             }
             catch (Exception)
             {
