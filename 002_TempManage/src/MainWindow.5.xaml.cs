@@ -129,9 +129,9 @@ namespace TempManage
                 pagerData.CurrentPage = PageIndex.ToString();
                 pagerData.TotalPage = TotalCount % PageSize > 0 ? (TotalCount / PageSize + 1).ToString() : (TotalCount / PageSize).ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -299,8 +299,9 @@ namespace TempManage
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
 
 
@@ -438,14 +439,15 @@ namespace TempManage
                 pagerSystemLog.CurrentPage = SystemLog_PageIndex.ToString();
                 pagerSystemLog.TotalPage = SystemLog_TotalCount % SystemLog_PageSize > 0 ? (SystemLog_TotalCount / SystemLog_PageSize + 1).ToString() : (SystemLog_TotalCount / SystemLog_PageSize).ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
         private void btnSystemLog_Search_Click(object sender, RoutedEventArgs e)
         {
+            SystemLog_PageIndex = 1;
             ShowSystemLog();
         }
         private void pagerSystemLog_FirstPage(object sender, RoutedEventArgs e)
@@ -532,15 +534,27 @@ namespace TempManage
                     System.Threading.Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
                     System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
                     string strFilePath;
-                    if (_Report.DType == DeviceType.VELTEVEX801_L40)
+                    try
                     {
-                        PdfBuilder pdfBuilder = new PdfBuilder(new TempManage.Builder.BuilderOptions());
-                        strFilePath = pdfBuilder.GeneratePDF(_AppServer, _Report, new string[] { chartPngPath, chartPngPath1 });
+                        if (_Report.DType == DeviceType.VELTEVEX801_L40)
+                        {
+                            PdfBuilder pdfBuilder = new PdfBuilder(new TempManage.Builder.BuilderOptions());
+                            strFilePath = pdfBuilder.GeneratePDF(_AppServer, _Report, new string[] { chartPngPath, chartPngPath1 });
+                        }
+                        else
+                        {
+                            Builder.other.PdfBuilder pdfBuilder = new Builder.other.PdfBuilder(new TempManage.Builder.BuilderOptions());
+                            strFilePath = pdfBuilder.GeneratePDF(_AppServer, _Report, chartPngPath);
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
-                        Builder.other.PdfBuilder pdfBuilder = new Builder.other.PdfBuilder(new TempManage.Builder.BuilderOptions());
-                        strFilePath = pdfBuilder.GeneratePDF(_AppServer, _Report, chartPngPath);
+                        this.Dispatcher.BeginInvoke((Action)(() =>
+                        {
+                            this._loading.Visibility = Visibility.Hidden;
+                            MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                        }));
+                        return;
                     }
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
@@ -554,6 +568,14 @@ namespace TempManage
                                     File.Delete(saveFilePath);
                                 }
                                 File.Copy(strFilePath, saveFilePath);
+                            }
+                            catch (Exception)
+                            {
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
+                            }
+                            try
+                            {
                                 if (MessageBox.Show(string.Format(Properties.Resources.l_230, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                                 {
                                     Process.Start(saveFilePath);
@@ -630,6 +652,14 @@ namespace TempManage
                                     File.Delete(saveFilePath);
                                 }
                                 File.Copy(strFilePath, saveFilePath);
+                            }
+                            catch (Exception)
+                            {
+                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                return;
+                            }
+                            try
+                            {
                                 if (MessageBox.Show(string.Format(Properties.Resources.l_246, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                                 {
                                     Process.Start(saveFilePath);
