@@ -302,7 +302,7 @@ namespace TempManage
             }
             catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
             }
         }
 
@@ -520,7 +520,7 @@ namespace TempManage
             {
                 return 0;
             };
-            return Environment.TickCount - (long)vLastInputInfo.dwTime;
+            return (long)unchecked((uint)Environment.TickCount - (uint)vLastInputInfo.dwTime);
         }
         #endregion
 
