@@ -54,6 +54,12 @@ namespace TempManage
     /// </summary>
     public partial class MainWindow : Window
     {
+        private void ShowExportError(string message)
+        {
+            _loading.Visibility = Visibility.Hidden;
+            System.Windows.MessageBox.Show(message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, System.Windows.MessageBoxOptions.ServiceNotification);
+        }
+
         private void btnExportTXT_Click(object sender, RoutedEventArgs e)
         {
             try
@@ -81,6 +87,8 @@ namespace TempManage
                 {
                     Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
                     Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
+                    try
+                    {
 
                     string strFilePath;
                     if (_Report.DType == DeviceType.VELTEVEX801_L40)
@@ -95,6 +103,8 @@ namespace TempManage
                     }
                     Dispatcher.BeginInvoke((Action)(() =>
                     {
+                        try
+                        {
                         _loading.Visibility = Visibility.Hidden;
 
                         if (!string.IsNullOrEmpty(saveFilePath))
@@ -105,14 +115,30 @@ namespace TempManage
                                 File.Delete(saveFilePath);
                             }
                             File.Copy(strFilePath, saveFilePath);
+                            try
+                            {
                             if (System.Windows.MessageBox.Show(string.Format(Properties.Resources.l_247, saveFilePath), Properties.Resources.l_229, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                             {
                                 Process.Start(saveFilePath);//Process.Start();表示启动某文件
                             }
+                            }
+                            catch (Exception)
+                            {
+                            }
                         }
                         SetStatus(Properties.Resources.l_190);//报告txt生成并导出成功
                         InSystemLog(LogType.System, OP.DataExport, LoginUserID, _Report != null ? _Report.ID : 0, Properties.Resources.l_407);//导出txt成功
+                        }
+                        catch (Exception)
+                        {
+                            ShowExportError(Properties.Resources.l_192);
+                        }
                     }));
+                    }
+                    catch (Exception)
+                    {
+                        Dispatcher.BeginInvoke((Action)(() => ShowExportError(Properties.Resources.l_192)));
+                    }
                 });
                 task.Start();
             }
@@ -151,6 +177,8 @@ namespace TempManage
                     {
                         Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
                         Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
+                        try
+                        {
 
                         string strFileName = _Report.DeviceID + "-" + _Report.SerialID + "-" + Guid.NewGuid().ToString("N");
 
@@ -163,6 +191,8 @@ namespace TempManage
                         }
                         Dispatcher.BeginInvoke((Action)(() =>
                         {
+                            try
+                            {
                             _loading.Visibility = Visibility.Hidden;
 
                             if (!string.IsNullOrEmpty(saveFilePath))
@@ -178,7 +208,17 @@ namespace TempManage
                             SetStatus(Properties.Resources.l_191);//报告XML生成并导出成功
                             System.Windows.MessageBox.Show(string.Format(Properties.Resources.l_193, saveFilePath), Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.None, System.Windows.MessageBoxOptions.ServiceNotification);//提示
                             InSystemLog(LogType.System, OP.DataExport, LoginUserID, _Report != null ? _Report.ID : 0, Properties.Resources.l_408);//导出xml
+                            }
+                            catch (Exception)
+                            {
+                                ShowExportError(Properties.Resources.l_192);
+                            }
                         }));
+                        }
+                        catch (Exception)
+                        {
+                            Dispatcher.BeginInvoke((Action)(() => ShowExportError(Properties.Resources.l_192)));
+                        }
                     });
                 task.Start();
             }
@@ -244,8 +284,9 @@ namespace TempManage
                     task.Start();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ShowExportError(ex.Message);
             }
         }
 
@@ -280,6 +321,8 @@ namespace TempManage
 
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(AppServer.AppLanguage);
                 Thread.CurrentThread.CurrentCulture = new CultureInfo(AppServer.AppLanguage);
+                try
+                {
 
                 if (_Report.DType == DeviceType.VELTEVEX801_L40)
                 {
@@ -300,6 +343,11 @@ namespace TempManage
                     SetStatus(Properties.Resources.l_201);
                     InSystemLog(LogType.System, OP.DataExport, LoginUserID, _Report != null ? _Report.ID : 0, Properties.Resources.l_410);//导出pdf
                 }));
+                }
+                catch (Exception ex)
+                {
+                    Dispatcher.BeginInvoke((Action)(() => ShowExportError(ex.Message)));
+                }
             });
             task.Start();
         }
@@ -321,6 +369,10 @@ namespace TempManage
 
                     int totalCount = 0;
                     List<Report> reports = _AppServer.GetReports(1, 1000, 0, DateTimeUtil.GetTimestamp(DateTime.Now.AddDays(1)), "", out totalCount);
+                    if (reports != null && totalCount > reports.Count)
+                    {
+                        reports = _AppServer.GetReports(1, totalCount, 0, DateTimeUtil.GetTimestamp(DateTime.Now.AddDays(1)), "", out totalCount);
+                    }
 
                     using (StreamReader reader = new StreamReader(filePath))
                     {
@@ -523,7 +575,9 @@ namespace TempManage
                 ShowReport(_Report);
             }
             catch (Exception ex)
-            { }
+            {
+                System.Windows.MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, System.Windows.MessageBoxOptions.ServiceNotification);
+            }
         }
 
         private void btnSettingDefault_Click(object sender, RoutedEventArgs e)
@@ -540,7 +594,9 @@ namespace TempManage
                 ShowSetting();
             }
             catch (Exception ex)
-            { }
+            {
+                System.Windows.MessageBox.Show(ex.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, System.Windows.MessageBoxOptions.ServiceNotification);
+            }
         }
 
         private void btnSettingLogo_Click(object sender, RoutedEventArgs e)
@@ -603,17 +659,19 @@ namespace TempManage
                 {
                     ccbSettingFDAStatus.IsEnabled = false;
                     _AppServer.AppSetting.FDA = true;
-                    AppConfigUtil.SetAppSettingConfigFile(_AppServer.AppSetting);
 
                     try
                     {
+                        AppConfigUtil.SetAppSettingConfigFile(_AppServer.AppSetting);
                         InSystemLog(LogType.System, OP.SystemSettingUpdate, Properties.Resources.l_411);//系统设置更新
                         this.IsRestart = true; ;
                         System.Windows.Forms.Application.Restart();
                         System.Windows.Application.Current.Shutdown();
                     }
                     catch (Exception awe)
-                    { }
+                    {
+                        System.Windows.MessageBox.Show(awe.Message, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, System.Windows.MessageBoxOptions.ServiceNotification);
+                    }
                 }
                 else
                 {
