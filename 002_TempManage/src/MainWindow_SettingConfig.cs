@@ -271,6 +271,9 @@ namespace TempManage
                         || _Device.DType == DeviceType.TempU07
                         || _Device.DType == DeviceType.TempU07TH
                         || _Device.DType == DeviceType.TempU02A_N
+                        || _Device.DType == DeviceType.TempU02
+                        || _Device.DType == DeviceType.TempU05
+                        || _Device.DType == DeviceType.VELTEVEX801_L40
                         || _Device.DType == DeviceType.TempU12)
                     {
                         if (rbtTemperatureUnit1.IsChecked == true)
