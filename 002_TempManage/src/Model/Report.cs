@@ -1272,6 +1272,10 @@ namespace TempManage.Model
                     E += Math.Exp(-1 * H / (1.0 * (item + 27310) / 100));
                     count = count + 1;
                 }
+                if (count == 0)
+                {
+                    return AppGlobal.InvalidateNumber;
+                }
                 double z = Math.Log(E / count);
                 MKT = (H / -z - 273.1) * 100.0;
                 MKT = Math.Round(MKT, 1);
