@@ -1033,6 +1033,10 @@ namespace TempManage.Services
         }
         if (b_des != null)
         {
+          if (b_des.Length > 120)
+          {
+            Array.Resize(ref b_des, 120);
+          }
           b_des.CopyTo(bytes, 128);
           //写入截止符
           byte[] jzf = new byte[] { (byte)0x00 };

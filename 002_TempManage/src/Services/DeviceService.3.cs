@@ -819,6 +819,10 @@ namespace TempManage.Services
 
                 if (descriptionByte != null)
                 {
+                    if (descriptionByte.Length > 120)
+                    {
+                        Array.Resize(ref descriptionByte, 120);
+                    }
                     descriptionByte.CopyTo(cmdData, 128);
                     var lenByte = new byte[1];
                     lenByte.CopyTo(cmdData, 128 + descriptionByte.Length);

@@ -377,6 +377,10 @@ namespace TempManage.Services
 
                 if (descby != null)
                 {
+                    if (descby.Length > 120)
+                    {
+                        Array.Resize(ref descby, 120);
+                    }
                     descby.CopyTo(dataBytes, 128);
                     byte[] terminater = new byte[1];
                     terminater.CopyTo(dataBytes, 128 + descby.Length);

@@ -319,6 +319,10 @@ namespace TempManage.Services
                         }
                         if (arrayDesc != null)
                         {
+                            if (arrayDesc.Length > 120)
+                            {
+                                Array.Resize(ref arrayDesc, 120);
+                            }
                             arrayDesc.CopyTo(buf, 128);
 
                             byte[] array14 = new byte[1];
