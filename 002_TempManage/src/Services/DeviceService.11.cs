@@ -89,6 +89,7 @@ namespace TempManage.Services
             DATA_Address_M = null;
             DATA_Address_T = null;
             DATA_Address_RH = null;
+            DATA_Address_Offset = null;
 
             try
             {
@@ -580,6 +581,7 @@ namespace TempManage.Services
             DATA_Address_M = null;
             DATA_Address_T = null;
             DATA_Address_RH = null;
+            DATA_Address_Offset = null;
 
             try
             {

@@ -43,6 +43,7 @@ namespace TempManage.Services
             DATA_Address_RH = null;
             DATA_Address_Accel = null;
             DATA_Address_ExtT = null;
+            DATA_Address_Offset = null;
 
             try
             {
@@ -719,6 +720,7 @@ namespace TempManage.Services
             DATA_Address_M = null;
             DATA_Address_T = null;
             DATA_Address_RH = null;
+            DATA_Address_Offset = null;
             try
             {
                 var report = new Report((DeviceConfig)_DeviceConfig.Clone());
