@@ -56,13 +56,13 @@ namespace TempManage.Services
 
                     if (humi_alarm.H_Enable && humi_alarm.H > -1000)
                     {
-                        short hh = Convert.ToInt16(Convert.ToInt32(humi_alarm.H) * 10);
+                        short hh = Convert.ToInt16(Math.Round(Convert.ToDouble(humi_alarm.H) * 10, 0));
                         writeData[8] = (byte)hh;
                         writeData[9] = (byte)(hh >> 8);
                     }
                     if (humi_alarm.L_Enable && humi_alarm.L > -1000)
                     {
-                        short hl = Convert.ToInt16(Convert.ToInt32(humi_alarm.L) * 10);
+                        short hl = Convert.ToInt16(Math.Round(Convert.ToDouble(humi_alarm.L) * 10, 0));
                         writeData[10] = (byte)hl;
                         writeData[11] = (byte)(hl >> 8);
                     }

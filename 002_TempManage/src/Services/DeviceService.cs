@@ -402,8 +402,8 @@ namespace TempManage.Services
                 if (temp_low > 32767) { temp_low = (temp_low - 65536) / 10; }
                 else { temp_low = (temp_low / 10); }
 
-                int humi_high = (config[9] * 256 + config[8]);
-                int humi_low = (config[11] * 256 + config[10]);
+                double humi_high = (config[9] * 256 + config[8]);
+                double humi_low = (config[11] * 256 + config[10]);
                 if (humi_high > 32767) { humi_high = (humi_high - 65536) / 10; }
                 else { humi_high = (humi_high / 10); }
                 if (humi_low > 32767) { humi_low = (humi_low - 65536) / 10; }
