@@ -558,6 +558,41 @@ namespace TempManage.Tests
             }
         }
 
+        [Fact]
+        public void WriteConfig_LcdLeftAtMinusOneAndAFullDescription()
+        {
+            var u08 = new Image();
+            u08.Block(0xEC, 0x04000000, 6, 0x04, 0x03, 0x04, 0x01, 0x01, 0x00);
+            Put(u08.Block(0xEC, 0x2100, 12), 0, "SETU08000001");
+            byte[] c8 = u08.Block(0xEC, 0x18000, 256, 0x5A, 0xA5, 0x01);
+            Put(c8, 8, Word(60));
+            c8[34] = 5;                                 // LCD
+            using (var logger = new Logger(u08).Read())
+            {
+                logger.Config.LCD = -1;                 // keep the logger's own
+                logger.Config.DeviceDateTime = DateTimeUtil.GetTimestamp(DateTime.Now);
+                Assert.True(logger.Write(logger.Config));
+                Assert.Equal(5, logger.ReadConfig().LCD);
+            }
+
+            var u02an = new Image();
+            u02an.Block(0xEC, 0x04000000, 6, 0x02, 0x01, 0x01, 0x00, 0x01, 0x00);
+            Put(u02an.Block(0xEC, 0x2100, 12), 0, "SETU02AN0001");
+            byte[] c2 = u02an.Block(0xEC, 0x3F000, 304, 0x5A, 0xA5, 0x01);
+            Put(c2, 8, 60, 0, 0, 0);
+            Put(c2, 128, new string('A', 120));
+            using (var logger = new Logger(u02an).Read())
+            {
+                Assert.Equal(new string('A', 120), logger.Config.Description);
+                logger.Config.Interval = 900;
+                logger.Config.Description = new string('B', 120);
+                logger.Config.DeviceDateTime = DateTimeUtil.GetTimestamp(DateTime.Now);
+                Assert.True(logger.Write(logger.Config));
+                DeviceConfig back = logger.ReadConfig();
+                Assert.Equal(new object[] { 900, new string('B', 120) }, new object[] { back.Interval, back.Description });
+            }
+        }
+
         // ---- job 6: unplug and plug back ----
 
         [Fact]

@@ -575,7 +575,7 @@ namespace TempManage.Services
                     return false;
                 }
 
-                if (d.LCD != config.LCD)
+                if (config.LCD > -1 && d.LCD != config.LCD)
                 {
                     return false;
                 }
@@ -1144,7 +1144,7 @@ namespace TempManage.Services
                     return false;
                 }
 
-                if (d.LCD != config.LCD)
+                if (config.LCD > -1 && d.LCD != config.LCD)
                 {
                     return false;
                 }
