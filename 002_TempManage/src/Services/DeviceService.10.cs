@@ -1110,7 +1110,7 @@ namespace TempManage.Services
           {
             return false;
           }
-          if (dc.LCD != config.LCD)
+          if (config.LCD > -1 && dc.LCD != config.LCD)
           {
             return false;
           }

@@ -216,7 +216,7 @@ namespace TempManage.Services
                 if (backDC.TemperatureCalibration != config.TemperatureCalibration) { return false; }
                 if (backDC.HumidityCalibration != config.HumidityCalibration) { return false; }
                 if (backDC.StartTime != config.StartTime) { return false; }
-                if (backDC.LCD != config.LCD) { return false; }
+                if (config.LCD > -1 && backDC.LCD != config.LCD) { return false; }
                 if (backDC.Description != config.Description) { return false; }
 
                 return true;
@@ -609,7 +609,7 @@ namespace TempManage.Services
                 if (backDC.TemperatureCalibration != config.TemperatureCalibration) { return false; }
                 if (backDC.HumidityCalibration != config.HumidityCalibration) { return false; }
                 if (backDC.StartTime != config.StartTime) { return false; }
-                if (backDC.LCD != config.LCD) { return false; }
+                if (config.LCD > -1 && backDC.LCD != config.LCD) { return false; }
                 if (backDC.Description != config.Description) { return false; }
                 
                 return true;

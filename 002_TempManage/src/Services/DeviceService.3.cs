@@ -478,7 +478,7 @@ namespace TempManage.Services
                 {
                     return false;
                 }
-                if (lastConfig.LCD != config.LCD)
+                if (config.LCD > -1 && lastConfig.LCD != config.LCD)
                 {
                     return false;
                 }
@@ -924,7 +924,7 @@ namespace TempManage.Services
                 {
                     return false;
                 }
-                if (lastConfig.LCD != config.LCD)
+                if (config.LCD > -1 && lastConfig.LCD != config.LCD)
                 {
                     return false;
                 }

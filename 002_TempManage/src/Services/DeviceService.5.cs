@@ -681,7 +681,7 @@ namespace TempManage.Services
                 // 10、启动时间
                 if (dvConfig.StartTime != config.StartTime) return false;
                 // 23、液晶屏的亮度
-                if (dvConfig.LCD != config.LCD) return false;
+                if (config.LCD > -1 && dvConfig.LCD != config.LCD) return false;
                 // 37、备注
                 if (dvConfig.Description != config.Description) return false;
                 return true;

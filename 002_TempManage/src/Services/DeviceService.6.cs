@@ -566,7 +566,7 @@ namespace TempManage.Services
                 if (deviceConfig.ChartSet != config.ChartSet) return false;
                 if (deviceConfig.TemperatureCalibration != config.TemperatureCalibration) return false;
                 if (deviceConfig.StartTime != config.StartTime) return false;
-                if (deviceConfig.LCD != config.LCD) return false;
+                if (config.LCD > -1 && deviceConfig.LCD != config.LCD) return false;
                 if (deviceConfig.Description != config.Description) return false;
                 return true;
             }

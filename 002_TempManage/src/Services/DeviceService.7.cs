@@ -756,7 +756,7 @@ namespace TempManage.Services
                     return false;
                 }
                 // LCD
-                if (config2.LCD != config.LCD)
+                if (config.LCD > -1 && config2.LCD != config.LCD)
                 {
                     return false;
                 }

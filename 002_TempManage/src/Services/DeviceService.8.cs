@@ -512,7 +512,7 @@ namespace TempManage.Services
                 }
 
                 // LCD
-                if (devieConfig.LCD != config.LCD)
+                if (config.LCD > -1 && devieConfig.LCD != config.LCD)
                 {
                     return false;
                 }

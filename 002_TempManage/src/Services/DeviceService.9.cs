@@ -511,7 +511,7 @@ namespace TempManage.Services
                 {
                     return false;
                 }
-                if (dc.LCD != config.LCD)
+                if (config.LCD > -1 && dc.LCD != config.LCD)
                 {
                     return false;
                 }
