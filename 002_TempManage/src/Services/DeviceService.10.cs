@@ -773,6 +773,7 @@ namespace TempManage.Services
         //给设备打印报表的Logo顶层
         byte[] b_Des = data.CloneRange(128, 120);
         int b_Des_len = BytesUtil.IndexOf<byte>(b_Des, 0, 0, b_Des.Length);
+        if (b_Des_len < 0) b_Des_len = b_Des.Length;
         if (b_Des_len > 0)
         {
           if (tempConfig.PDFLanguage == "zh-CN")

@@ -239,6 +239,7 @@ namespace TempManage.Services
 
                 var descriptionByte = cmdData.CloneRange(128, 120);
                 int index = descriptionByte.IndexOf<byte>(0, 0, descriptionByte.Length);
+                if (index < 0) index = descriptionByte.Length;
                 if (index > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")

@@ -825,6 +825,7 @@ namespace TempManage.Services
 
                     byte[] by = Bytes.CloneRange(128, 120);
                     int pos = by.IndexOf<byte>(0, 0, by.Length);
+                    if (pos < 0) pos = by.Length;
                     if (pos > 0)
                     {
                         if (config.PDFLanguage == "zh-CN")

@@ -166,6 +166,7 @@ namespace TempManage.Services
                 config.Description = "";
                 var taskData = buffer.CloneRange(128, 120);
                 var taskDataIndex = taskData.IndexOf<byte>(0x00, 0, taskData.Length);
+                if (taskDataIndex < 0) taskDataIndex = taskData.Length;
                 if (taskDataIndex > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")
@@ -991,6 +992,7 @@ namespace TempManage.Services
                 config.Description = "";
                 var taskData = buffer.CloneRange(128, 120);
                 var taskDataIndex = taskData.IndexOf<byte>(0x00, 0, taskData.Length);
+                if (taskDataIndex < 0) taskDataIndex = taskData.Length;
                 if (taskDataIndex > 0)
                 {
                     if (config.PDFLanguage == "zh-CN")
