@@ -762,6 +762,10 @@ namespace TempManage.Services
                 ret.Description = "";
                 byte[] des = BytesUtil.CloneRange(Config, 128, 120);
                 int zindex = BytesUtil.IndexOf<byte>(des, 0, 0, des.Length);
+                if (zindex < 0)
+                {
+                    zindex = des.Length;
+                }
                 if (zindex > 0)
                 {
                     if(ret.PDFLanguage == "zh-CN")
