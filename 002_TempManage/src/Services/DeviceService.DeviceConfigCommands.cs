@@ -340,7 +340,7 @@ namespace TempManage.Services
                 }
 
                 // 写入配置数据
-                bool bl1 = USBManager.GetInstance().Write(0xCE, 0x40000, buf);
+                bool bl1 = USBManager.GetInstance().Write(0xCE, 0x3F000, buf);
                 if (!bl1)
                 {
                     return false;
