@@ -120,7 +120,10 @@ namespace TempManage
             }
             catch (Exception ex)
             {
-
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    MessageBox.Show(this, ex.Message);
+                }));
             }
         }
 
