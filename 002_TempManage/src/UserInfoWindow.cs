@@ -20,7 +20,7 @@ namespace TempManage
             _AppServer = appServer;
             if (_AppServer == null)
             {
-                DialogResult = false;
+                Loaded += (s, e) => DialogResult = false;
                 return;
             }
             txtUserName.IsEnabled = false;
@@ -32,7 +32,7 @@ namespace TempManage
                 if (_User is null)
                 {
                     MessageBox.Show(TempManage.Properties.Resources.l_308, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                    DialogResult = false;
+                    Loaded += (s, e) => DialogResult = false;
                     return;
                 }
                 txtUserName.Text = _User.UserName;
@@ -41,7 +41,7 @@ namespace TempManage
                 return;
             }
             MessageBox.Show(TempManage.Properties.Resources.l_317, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-            DialogResult = false;
+            Loaded += (s, e) => DialogResult = false;
         }
         private void btnSave_Click(object sender, RoutedEventArgs e)
         {
@@ -52,7 +52,7 @@ namespace TempManage
                     MessageBox.Show(TempManage.Properties.Resources.l_318, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
                 }
-                if (!System.Text.RegularExpressions.Regex.IsMatch(txtPassword.Password.ToString(), @"(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace))
+                if (!System.Text.RegularExpressions.Regex.IsMatch(txtPassword.Password.ToString(), @"\A(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}\z", System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnorePatternWhitespace))
                 {
                     MessageBox.Show(TempManage.Properties.Resources.l_319, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
@@ -83,6 +83,7 @@ namespace TempManage
             }
             catch (Exception)
             {
+                MessageBox.Show(TempManage.Properties.Resources.l_323, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                 DialogResult = false;
             }
         }
