@@ -116,6 +116,11 @@ namespace TempManage.Utils
                     {
                         errMsg += arrEmail.GetValue(i).ToString() + ":" + ex.Message;
                     }
+                    finally
+                    {
+                        mail.Dispose();
+                        smtpCli.Dispose();
+                    }
                 }
             }
 
