@@ -159,8 +159,9 @@ namespace TempManage.Utils
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception error)
             {
+                LogHelper.WriteLog(LogFile.Error, "SQLiteHelper ExecuteScalar => " + error.StackTrace + error.Message);
                 return null;
             }
         }
@@ -184,8 +185,9 @@ namespace TempManage.Utils
                     return ds;
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception error)
             {
+                LogHelper.WriteLog(LogFile.Error, "SQLiteHelper ExecuteDataSet => " + error.StackTrace + error.Message);
                 return null;
             }
         }
