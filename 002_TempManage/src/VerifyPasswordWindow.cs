@@ -18,7 +18,7 @@ namespace TempManage
             _AppServer = appServer;
             if (_AppServer == null)
             {
-                DialogResult = false;
+                Loaded += (s, e) => DialogResult = false;
                 return;
             }
             txtUserName.IsEnabled = false;
@@ -28,14 +28,14 @@ namespace TempManage
                 if (_User is null)
                 {
                     MessageBox.Show(TempManage.Properties.Resources.l_308, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                    DialogResult = false;
+                    Loaded += (s, e) => DialogResult = false;
                     return;
                 }
                 txtUserName.Text = _User.UserName;
                 return;
             }
             MessageBox.Show(TempManage.Properties.Resources.l_317, TempManage.Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-            DialogResult = false;
+            Loaded += (s, e) => DialogResult = false;
         }
         private void btnSubmit_Click(object sender, RoutedEventArgs e)
         {
