@@ -38,6 +38,14 @@ namespace ModTests
 
             Assert.Equal(new[] { KeyCode.LeftAlt, KeyCode.LeftControl }, LockesSlotsPatches.quickLockHotkeys);
             Assert.Equal(new Color32(1, 2, 3, 4), LockesSlotsPatches.lockBorderColor);
+
+            first["lockesSlots"]["LockButtons"] = "306  308 ";   // extra spaces are skipped
+            first["lockesSlots"]["LockedSlotsBorderColor"] = "5  6 7 8";
+            File.WriteAllText(Path.Combine(load.ModDir, "settings.json"), first.ToString());
+            ConfigFunction.Load();
+
+            Assert.Equal(new[] { KeyCode.LeftControl, KeyCode.LeftAlt }, LockesSlotsPatches.quickLockHotkeys);
+            Assert.Equal(new Color32(5, 6, 7, 8), LockesSlotsPatches.lockBorderColor);
         }
 
         [Fact]

@@ -158,7 +158,7 @@ namespace WELDAZO
 
             
             //LockSlots
-            string[] lockButtons = config.lockesSlots.LockButtons.Split(' ');
+            string[] lockButtons = config.lockesSlots.LockButtons.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             // LockButtons holds space-separated integer KeyCode values, e.g. "308" gives a single
             // hotkey, (KeyCode)308. A non-numeric entry makes int.Parse throw, which stops the
             // load before the colours are applied.
@@ -172,14 +172,14 @@ namespace WELDAZO
 
             // A colour is four space-separated bytes in R G B A order, e.g. "212 196 0 255" gives
             // Color32(212,196,0,255). Fewer than four parts, or a value above 255, throws.
-            string[] lockIconColor = config.lockesSlots.LockedSlotsIconColor.Trim().Split(' ');
+            string[] lockIconColor = config.lockesSlots.LockedSlotsIconColor.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             LockesSlotsPatches.lockIconColor = new Color32(
                         byte.Parse(lockIconColor[0]),
                         byte.Parse(lockIconColor[1]),
                         byte.Parse(lockIconColor[2]),
                         byte.Parse(lockIconColor[3]));
 
-            string[] lockBorderColor = config.lockesSlots.LockedSlotsBorderColor.Trim().Split(' ');
+            string[] lockBorderColor = config.lockesSlots.LockedSlotsBorderColor.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             LockesSlotsPatches.lockBorderColor = new Color32(
                         byte.Parse(lockBorderColor[0]),
                         byte.Parse(lockBorderColor[1]),
@@ -281,7 +281,14 @@ namespace WELDAZO
         /// </summary>
         private static void OnFileChanged(object source, FileSystemEventArgs e)
         {
-            LoadJson();
+            try
+            {
+                LoadJson();
+            }
+            catch (Exception ex)
+            {
+                PrintException(ex);
+            }
         }
 
         /// <summary>
