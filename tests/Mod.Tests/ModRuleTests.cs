@@ -126,6 +126,27 @@ namespace ModTests
         }
 
         [Fact]
+        public void UpgradeAndRepairTakeTheCountOnceWhenToolbeltOrBagHoldPartOfIt()
+        {
+            var game = new ModGame();
+            game.Player.inventory.GetSlots()[0] = Stack(Wood, 2);
+            game.Player.bag.GetSlots()[0] = Stack(Wood, 8);
+            var (repair, data, blockValue) = Upgrade(game, 5);
+            int Carried() => Count(game.Player.inventory.GetSlots(), Wood) + Count(game.Player.bag.GetSlots(), Wood);
+
+            Assert.True(repair.RemoveRequiredResource(data, blockValue));
+            Assert.Equal(5, Carried());
+            Assert.True(repair.removeRequiredItem(data, Stack(Wood, 3)));
+            Assert.Equal(2, Carried());
+
+            game.Player.bag.GetSlots()[0] = Stack(Wood, 1);
+            TileEntityLootContainer chest = game.Chest(5, Stack(Wood, 8));
+            Assert.True(repair.RemoveRequiredResource(data, blockValue));
+            Assert.Equal(11 - 5, Carried() + Count(chest.items, Wood));
+            Assert.False(repair.canRemoveRequiredItem(data, Stack(Wood, 10)));
+        }
+
+        [Fact]
         public void GameStartCreatesTheBroadcastManagerAndWorldUnloadCleansItUp()
         {
             var game = new ModGame();

@@ -483,7 +483,7 @@ namespace WELDAZO
                     return false;
                 }
                 // A source is used only when it alone can supply the full count.
-                if (data.holdingEntity.inventory.DecItem(itemValue, result, false, null) == result)
+                if (data.holdingEntity.inventory.GetItemCount(itemValue) >= result && data.holdingEntity.inventory.DecItem(itemValue, result, false, null) == result)
                 {
                     EntityPlayerLocal entityPlayerLocal = data.holdingEntity as EntityPlayerLocal;
                     if (entityPlayerLocal != null && result != 0)
@@ -494,7 +494,7 @@ namespace WELDAZO
                     __result = true;
                     return false;
                 }
-                if (data.holdingEntity.bag.DecItem(itemValue, result, false, null) == result)
+                if (data.holdingEntity.bag.GetItemCount(itemValue) >= result && data.holdingEntity.bag.DecItem(itemValue, result, false, null) == result)
                 {
                     EntityPlayerLocal entityPlayerLocal2 = data.holdingEntity as EntityPlayerLocal;
                     if (entityPlayerLocal2 != null)
@@ -517,10 +517,6 @@ namespace WELDAZO
                 //UseMats
                 int quantitytouse = result;
                 ItemStack stackToRemove = new ItemStack(ItemClass.GetItem(__instance.GetUpgradeItemName(block)), result);
-                var slots = primaryPlayer.bag.GetSlots();
-                // The amount already in the bag is subtracted from what the containers must
-                // supply.
-                quantitytouse -= slots.Where(x => x.itemValue.ItemClass == stackToRemove.itemValue.ItemClass).Sum(y => y.count);
                 foreach (var tileEntity in tileEntities)
                 {
                     if (quantitytouse <= 0)
@@ -638,8 +634,8 @@ namespace WELDAZO
 
                 // The toolbelt is tried before the bag; either one must cover the whole count by
                 // itself.
-                if (_data.holdingEntity.inventory.DecItem(_itemStack.itemValue, _itemStack.count, false, null) == _itemStack.count||
-                    _data.holdingEntity.bag.DecItem(_itemStack.itemValue, _itemStack.count, false, null) == _itemStack.count)
+                if ((_data.holdingEntity.inventory.GetItemCount(_itemStack.itemValue) >= _itemStack.count && _data.holdingEntity.inventory.DecItem(_itemStack.itemValue, _itemStack.count, false, null) == _itemStack.count)||
+                    (_data.holdingEntity.bag.GetItemCount(_itemStack.itemValue) >= _itemStack.count && _data.holdingEntity.bag.DecItem(_itemStack.itemValue, _itemStack.count, false, null) == _itemStack.count))
                 {
                     __result = true;
                     return false;
@@ -657,8 +653,6 @@ namespace WELDAZO
 
                 //UseMats
                 int quantitytouse = _itemStack.count;
-                var slots = primaryPlayer.bag.GetSlots();
-                quantitytouse -= slots.Where(x => x.itemValue.ItemClass == _itemStack.itemValue.ItemClass).Sum(y => y.count);
                 foreach (var tileEntity in tileEntities)
                 {
                     if (quantitytouse <= 0)
@@ -741,9 +735,9 @@ namespace WELDAZO
                 {
                     distance = StringParsers.ParseFloat(soap);
                 }
-                // Any amount above zero in nearby containers counts as available here, whatever
-                // count is required.
-                if (RemoteCraftingUtils.SearchNearbyContainers(localPlayerFromWorld, _itemStack.itemValue, distance).Sum(y => y.count) <= 0)
+                // Nearby containers count as available here only when together they hold the
+                // required count.
+                if (RemoteCraftingUtils.SearchNearbyContainers(localPlayerFromWorld, _itemStack.itemValue, distance).Sum(y => y.count) < _itemStack.count)
                 {
                     return false;
                 }
