@@ -315,8 +315,9 @@ namespace TempManage.WpfControls.Chart
                 Model = plot;
                 plot.InvalidatePlot(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, "MultTempRH CreateChart => " + ex.StackTrace + ex.Message);
             }
         }
     }

@@ -339,6 +339,9 @@ namespace TempManage.WpfControls.Chart
             }
             catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, "TempRH CreateChart => " + ex.StackTrace + ex.Message);
+                noDataLabel.Visibility = Visibility.Visible;
+                plotView.Visibility = Visibility.Collapsed;
                 return;
             }
 
@@ -596,6 +599,9 @@ namespace TempManage.WpfControls.Chart
             }
             catch (Exception ex)
             {
+                LogHelper.WriteLog(LogFile.Error, "TempRH CreateChart1 => " + ex.StackTrace + ex.Message);
+                noDataLabel.Visibility = Visibility.Visible;
+                plotView.Visibility = Visibility.Collapsed;
                 return;
             }
 
