@@ -182,12 +182,12 @@ namespace WELDAZO
                 StringParsers.TryParseBool(__instance.blockValue.Block.Properties.Values["DropBox"], out dropbox);
                 if (dropbox == false) return true;
 
-                string soap = ConfigFunction.config.advancedRecipes.Distance;
+                string distanceSetting = ConfigFunction.config.advancedRecipes.Distance;
                 // 30 is the default search radius when no distance is configured.
                 float distance = 30f;
-                if (!string.IsNullOrEmpty(soap))
+                if (!string.IsNullOrEmpty(distanceSetting))
                 {
-                    distance = StringParsers.ParseFloat(soap);
+                    distance = StringParsers.ParseFloat(distanceSetting);
                 }
                 var ___localPlayer = __instance.xui.playerUI.entityPlayer;
 
@@ -507,10 +507,10 @@ namespace WELDAZO
 
                 EntityAlive primaryPlayer = (EntityAlive)GameManager.Instance.World.GetPrimaryPlayer();
                 float distance = 30f;
-                string soap = ConfigFunction.config.blockUpgradeRepair.Distance;
-                if (!string.IsNullOrEmpty(soap))
+                string distanceSetting = ConfigFunction.config.blockUpgradeRepair.Distance;
+                if (!string.IsNullOrEmpty(distanceSetting))
                 {
-                    distance = StringParsers.ParseFloat(soap);
+                    distance = StringParsers.ParseFloat(distanceSetting);
                 }
                 var tileEntities = RemoteCraftingUtils.GetTileEntities(primaryPlayer, distance);
 
@@ -605,10 +605,10 @@ namespace WELDAZO
                     ItemStack itemStack = new ItemStack(ItemClass.GetItem(upgradeItemName), itemCount);
                     //Remotecrafting start
                     float distance = 30f;
-                    string soap = ConfigFunction.config.blockUpgradeRepair.Distance;
-                    if (!string.IsNullOrEmpty(soap))
+                    string distanceSetting = ConfigFunction.config.blockUpgradeRepair.Distance;
+                    if (!string.IsNullOrEmpty(distanceSetting))
                     {
-                        distance = StringParsers.ParseFloat(soap);
+                        distance = StringParsers.ParseFloat(distanceSetting);
                     }
                     // Succeeds only when nearby containers together hold at least the full upgrade
                     // count.
@@ -644,10 +644,10 @@ namespace WELDAZO
                 //Remotecrafting start
                 EntityAlive primaryPlayer = (EntityAlive)GameManager.Instance.World.GetPrimaryPlayer();
                 float distance = 30f;
-                string soap = ConfigFunction.config.blockUpgradeRepair.Distance;
-                if (!string.IsNullOrEmpty(soap))
+                string distanceSetting = ConfigFunction.config.blockUpgradeRepair.Distance;
+                if (!string.IsNullOrEmpty(distanceSetting))
                 {
-                    distance = StringParsers.ParseFloat(soap);
+                    distance = StringParsers.ParseFloat(distanceSetting);
                 }
                 var tileEntities = RemoteCraftingUtils.GetTileEntities(primaryPlayer, distance);
 
@@ -730,10 +730,10 @@ namespace WELDAZO
 
                 //Remotecrafting start
                 float distance = 30f;
-                string soap = ConfigFunction.config.blockUpgradeRepair.Distance;
-                if (!string.IsNullOrEmpty(soap))
+                string distanceSetting = ConfigFunction.config.blockUpgradeRepair.Distance;
+                if (!string.IsNullOrEmpty(distanceSetting))
                 {
-                    distance = StringParsers.ParseFloat(soap);
+                    distance = StringParsers.ParseFloat(distanceSetting);
                 }
                 // Nearby containers count as available here only when together they hold the
                 // required count.

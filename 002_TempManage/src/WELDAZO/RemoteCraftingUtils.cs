@@ -16,8 +16,8 @@ namespace WELDAZO
         /// </summary>
         private static float RecipeDistance()
         {
-            string soap = ConfigFunction.config.advancedRecipes.Distance;
-            return string.IsNullOrEmpty(soap) ? 30f : StringParsers.ParseFloat(soap);
+            string distanceSetting = ConfigFunction.config.advancedRecipes.Distance;
+            return string.IsNullOrEmpty(distanceSetting) ? 30f : StringParsers.ParseFloat(distanceSetting);
         }
 
         /// <summary>
