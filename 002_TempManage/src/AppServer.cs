@@ -888,7 +888,7 @@ namespace TempManage
                 var ret = GetShowStringTemperature(temperature_ch0, unitTypeId) + "[" + Properties.Resources.l_472 + "]";
                 if (!double.IsNaN(humidity))
                 {
-                    ret += separator + GetShowStringHumidity(humidity) + "[" + Properties.Resources.l_472 + "]"; ;
+                    ret += separator + GetShowStringHumidity(humidity) + "[" + Properties.Resources.l_472 + "]";
                 }
                 ret += separator + GetShowStringTemperature(temperature_ch1, unitTypeId) + "[" + Properties.Resources.l_473 + "]";
                 return ret;

@@ -558,7 +558,7 @@ namespace TempManage
                 {
                     try
                     {
-                        this.IsRestart = true; ;
+                        this.IsRestart = true;
                         System.Windows.Forms.Application.Restart();
                         System.Windows.Application.Current.Shutdown();
                     }
@@ -664,7 +664,7 @@ namespace TempManage
                     {
                         AppConfigUtil.SetAppSettingConfigFile(_AppServer.AppSetting);
                         InSystemLog(LogType.System, OP.SystemSettingUpdate, Properties.Resources.l_411);//系统设置更新
-                        this.IsRestart = true; ;
+                        this.IsRestart = true;
                         System.Windows.Forms.Application.Restart();
                         System.Windows.Application.Current.Shutdown();
                     }

@@ -84,7 +84,7 @@ namespace TempManage.FDA
             {
                 // The caller's object is renamed before EndorsementUpdate runs. If the update
                 // fails, that object still holds the new name.
-                _Endorsement.EndorsementName = this.txtEndorsementName.Text.ToString().Trim(); ;
+                _Endorsement.EndorsementName = this.txtEndorsementName.Text.ToString().Trim();
                 if (_FdaService.EndorsementUpdate(_Endorsement))
                 {
                     result = true;

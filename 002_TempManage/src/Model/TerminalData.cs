@@ -38,7 +38,7 @@ namespace TempManage.Model
             // marker.
             get 
             {
-                if(_Humidity < 0 || Convert.ToDouble(_Humidity) > 100.0)
+                if(_Humidity < 0 || _Humidity > 100.0)
                 {
                     return -1000;
                 }

@@ -54,7 +54,7 @@ namespace TempManage.Services
                 {
                     if (cmdData[4] == 1)
                     {
-                        string year = cmdData[14] > 0 ? Convert.ToString(cmdData[14] + 1980) : "2018"; ;
+                        string year = cmdData[14] > 0 ? Convert.ToString(cmdData[14] + 1980) : "2018";
                         string month = Convert.ToString(cmdData[15]).PadLeft(2, '0');
                         string day = Convert.ToString(cmdData[16]).PadLeft(2, '0');
                         string hour = Convert.ToString(cmdData[17]).PadLeft(2, '0');

@@ -501,26 +501,26 @@ namespace TempManage.Services
                 }
 
                 //PDF Description --120
-                byte[] lits = null;
+                byte[] descriptionBytes = null;
                 if (config.PDFLanguage == "zh-CN")
                 {
-                    lits = Encoding.Default.GetBytes(config.Description);
+                    descriptionBytes = Encoding.Default.GetBytes(config.Description);
                 }
                 else if (config.PDFLanguage == "ja")
                 {
-                    lits = Encoding.GetEncoding("shift_jis").GetBytes(config.Description);
+                    descriptionBytes = Encoding.GetEncoding("shift_jis").GetBytes(config.Description);
                 }
                 else
                 {
-                    lits = Encoding.ASCII.GetBytes(config.Description);
+                    descriptionBytes = Encoding.ASCII.GetBytes(config.Description);
                 }
-                if (lits != null)
+                if (descriptionBytes != null)
                 {
                     for (int i = 0; i < 120; i++)
                     {
-                        if (i < lits.Length)
+                        if (i < descriptionBytes.Length)
                         {
-                            Bytes[128 + i] = lits[i];
+                            Bytes[128 + i] = descriptionBytes[i];
                         }
                         else
                         {

@@ -58,7 +58,7 @@ namespace TempManage.Services
         bytes[11] = interval[3];
 
         //启动延时
-        ushort delay = Convert.ToUInt16((int)(config.DelayTime / 60));
+        ushort delay = Convert.ToUInt16(config.DelayTime / 60);
         bytes[12] = (byte)(delay);
         bytes[13] = (byte)(delay >> 8);
 
@@ -1040,14 +1040,14 @@ namespace TempManage.Services
           }
           b_des.CopyTo(bytes, 128);
           //写入截止符
-          byte[] jzf = new byte[] { (byte)0x00 };
-          jzf.CopyTo(bytes, 128 + b_des.Length);
+          byte[] terminator = new byte[] { 0x00 };
+          terminator.CopyTo(bytes, 128 + b_des.Length);
         }
 
-        int jjzf1 = 120 - b_des.Length;
-        if (jjzf1 > 0)
+        int padLength = 120 - b_des.Length;
+        if (padLength > 0)
         {
-          for (int i1 = 0; i1 < jjzf1; i1++)
+          for (int i1 = 0; i1 < padLength; i1++)
           {
             bytes[128 + b_des.Length + 1 + i1] = 0;
           }

@@ -634,16 +634,16 @@ namespace TempManage.Services
                     if (alarm1.L_Enable)
                     {
                         alarm1.L_AlarmType = (buf[start_index_272 + 1] == 0x1A) ? 1 : 0;
-                        double mithl1 = (buf[start_index_272 + 3] * (256) + buf[start_index_272 + 2]);
-                        if (mithl1 > 32767) // 负数
+                        double limitLow = (buf[start_index_272 + 3] * (256) + buf[start_index_272 + 2]);
+                        if (limitLow > 32767) // 负数
                         {
-                            mithl1 = (mithl1 - 65536) / 10;
+                            limitLow = (limitLow - 65536) / 10;
                         }
                         else // 正数
                         {
-                            mithl1 = mithl1 / 10;
+                            limitLow = limitLow / 10;
                         }
-                        alarm1.L = mithl1;
+                        alarm1.L = limitLow;
 
                         alarm1.L_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(buf, start_index_272 + 4, 4), 0));
                     }
@@ -652,16 +652,16 @@ namespace TempManage.Services
                     if (alarm1.H_Enable)
                     {
                         alarm1.H_AlarmType = (buf[start_index_272 + 9] == 0x1A) ? 1 : 0;
-                        double mithh1 = (buf[start_index_272 + 11] * 256 + buf[start_index_272 + 10]);
-                        if (mithh1 > 32767)
+                        double limitHigh = (buf[start_index_272 + 11] * 256 + buf[start_index_272 + 10]);
+                        if (limitHigh > 32767)
                         {
-                            mithh1 = (mithh1 - 65536) / 10;
+                            limitHigh = (limitHigh - 65536) / 10;
                         }
                         else
                         {
-                            mithh1 = mithh1 / 10;
+                            limitHigh = limitHigh / 10;
                         }
-                        alarm1.H = mithh1;
+                        alarm1.H = limitHigh;
 
                         alarm1.H_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(buf, start_index_272 + 12, 4), 0));
                     }
@@ -673,32 +673,32 @@ namespace TempManage.Services
                     if (alarm2.L_Enable)
                     {
                         alarm2.L_AlarmType = (buf[start_index_alarm2 + 1] == 0x1A) ? 1 : 0;
-                        double mithl1 = (buf[start_index_alarm2 + 3] * (256) + buf[start_index_alarm2 + 2]);
-                        if (mithl1 > 32767) // 负数
+                        double limitLow = (buf[start_index_alarm2 + 3] * (256) + buf[start_index_alarm2 + 2]);
+                        if (limitLow > 32767) // 负数
                         {
-                            mithl1 = (mithl1 - 65536) / 10;
+                            limitLow = (limitLow - 65536) / 10;
                         }
                         else // 正数
                         {
-                            mithl1 = mithl1 / 10;
+                            limitLow = limitLow / 10;
                         }
-                        alarm2.L = mithl1;
+                        alarm2.L = limitLow;
                         alarm2.L_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(buf, start_index_alarm2 + 4, 4), 0));
                     }
                     alarm2.H_Enable = (buf[start_index_alarm2 + 8] == 0x1A);
                     if (alarm2.H_Enable)
                     {
                         alarm2.H_AlarmType = (buf[start_index_alarm2 + 9] == 0x1A) ? 1 : 0;
-                        double mithh1 = (buf[start_index_alarm2 + 11] * 256 + buf[start_index_alarm2 + 10]);
-                        if (mithh1 > 32767)
+                        double limitHigh = (buf[start_index_alarm2 + 11] * 256 + buf[start_index_alarm2 + 10]);
+                        if (limitHigh > 32767)
                         {
-                            mithh1 = (mithh1 - 65536) / 10;
+                            limitHigh = (limitHigh - 65536) / 10;
                         }
                         else
                         {
-                            mithh1 = mithh1 / 10;
+                            limitHigh = limitHigh / 10;
                         }
-                        alarm2.H = mithh1;
+                        alarm2.H = limitHigh;
 
                         alarm2.H_DelayTime = Convert.ToInt64(BitConverter.ToUInt32(BytesUtil.CloneRange(buf, start_index_alarm2 + 12, 4), 0));
                     }

@@ -408,12 +408,12 @@ namespace TempManage.Services
                             // Bit 7 of the high byte is a sign flag and the remaining 15 bits hold
                             // the magnitude in tenths; for high 0x81 and low 0x2C the magnitude is
                             // 1*256 + 44 = 300, the sign makes it -300, and the reading is -30.0.
-                            int dianbiao = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
+                            int rawReading = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
                             if ((dataArr[0] >> 7) == 1)
                             {
-                                dianbiao = dianbiao * -1;
+                                rawReading = rawReading * -1;
                             }
-                            arrTemp[i] = dianbiao / 10.0;
+                            arrTemp[i] = rawReading / 10.0;
                         }
                         else
                         {
@@ -522,12 +522,12 @@ namespace TempManage.Services
                             // Humidity uses plain two's complement instead of a sign bit: low 0x58
                             // with high 0x02 gives 600, which is 60.0; anything above 32767 wraps
                             // to negative.
-                            int dianbiao = bufferData[i * 2 + 1] * 256 + bufferData[i * 2];
-                            if (dianbiao > 32767)
+                            int rawReading = bufferData[i * 2 + 1] * 256 + bufferData[i * 2];
+                            if (rawReading > 32767)
                             {
-                                dianbiao = dianbiao - 65536;
+                                rawReading = rawReading - 65536;
                             }
-                            arrRh[i] = dianbiao / 10.0;
+                            arrRh[i] = rawReading / 10.0;
                         }
                         else
                         {
@@ -643,12 +643,12 @@ namespace TempManage.Services
                         if (!defaultValueArr.Contains(value))
                         {
                             var dataArr = new byte[] { bufferData[i * 2 + 1], bufferData[i * 2] };
-                            int dianbiao = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
+                            int rawReading = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
                             if ((dataArr[0] >> 7) == 1)
                             {
-                                dianbiao = dianbiao * -1;
+                                rawReading = rawReading * -1;
                             }
-                            arrTemp1[i] = dianbiao / 10.0;
+                            arrTemp1[i] = rawReading / 10.0;
                         }
                         else
                         {
@@ -950,12 +950,12 @@ namespace TempManage.Services
                         {
                             // Same sign-and-magnitude decoding as in the other method: bit 7 of
                             // the high byte is the sign and the reading is in tenths.
-                            int dianbiao = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
+                            int rawReading = ((byte)((byte)(dataArr[0] << 1) >> 1)) * 256 + dataArr[1];
                             if ((dataArr[0] >> 7) == 1)
                             {
-                                dianbiao = dianbiao * -1;
+                                rawReading = rawReading * -1;
                             }
-                            arrTemp[i] = dianbiao / 10.0;
+                            arrTemp[i] = rawReading / 10.0;
                         }
                     }
                 }

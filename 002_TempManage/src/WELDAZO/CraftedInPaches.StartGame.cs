@@ -579,14 +579,14 @@ namespace WELDAZO
                     EntityPlayerLocal localPlayerFromWorld = GameManager.Instance.World.GetPrimaryPlayer();
                     if (ConfigFunction.config.blockUpgradeRepair.BlockOnNearbyEnemies)
                     {
-                        float distanceE = 30f;
-                        string soapE = ConfigFunction.config.blockUpgradeRepair.DistanceEnemy;
-                        if (!string.IsNullOrEmpty(soapE))
+                        float enemyDistance = 30f;
+                        string enemyDistanceSetting = ConfigFunction.config.blockUpgradeRepair.DistanceEnemy;
+                        if (!string.IsNullOrEmpty(enemyDistanceSetting))
                         {
-                            distanceE = StringParsers.ParseFloat(soapE);
+                            enemyDistance = StringParsers.ParseFloat(enemyDistanceSetting);
                         }
                         // With enemies nearby the result stays false and a tooltip explains why.
-                        if (RemoteCraftingUtils.IsEnemyNearby(data.holdingEntity, distanceE))
+                        if (RemoteCraftingUtils.IsEnemyNearby(data.holdingEntity, enemyDistance))
                         {
                             GameManager.ShowTooltip(localPlayerFromWorld, Localization.Get("xuiCraftFromContainersSCore", false));
                             return;

@@ -83,7 +83,7 @@ namespace WELDAZO.Functions
             TimerEventData eventData = new TimerEventData();
             eventData.Event += eventHandler;
 
-            childByType.SetTimer((float)takeDelay, eventData);
+            childByType.SetTimer(takeDelay, eventData);
         }
     }
 }

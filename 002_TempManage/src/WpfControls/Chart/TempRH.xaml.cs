@@ -39,7 +39,7 @@ namespace TempManage.WpfControls.Chart
                 _Report = report;
                 var _PlotModel = new PlotModel() { };
                 _PlotModel.Title = _Report.DeviceID + "-" + _Report.SerialID;
-                _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime); ;
+                _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime);
 
                 _PlotModel.Legends.Add(new OxyPlot.Legends.Legend() { LegendPlacement = OxyPlot.Legends.LegendPlacement.Outside, LegendPosition = OxyPlot.Legends.LegendPosition.TopRight, LegendOrientation = OxyPlot.Legends.LegendOrientation.Horizontal });
                 List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature > -1000).ToList();
@@ -121,12 +121,12 @@ namespace TempManage.WpfControls.Chart
                     List<DataPoint> humidityPoints = new List<DataPoint>();
                     for (int i = 0; i < terminalDataList.Count; i++)
                     {
-                        TerminalData test = terminalDataList[i];
-                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(test.CreateTime), test.Temperature > -1000 ? AppServer.GetTemperature(test.Temperature) : double.NaN));
-                        humidityPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(test.CreateTime), test.Humidity > -1000 ? test.Humidity : double.NaN));
-                        if (test.DataTypeID == DataType.Mark || test.DataTypeID == DataType.MarkAlarm)
+                        TerminalData data = terminalDataList[i];
+                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : double.NaN));
+                        humidityPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : double.NaN));
+                        if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
-                            markDates.Add(DateTimeUtil.GetDateTime(test.CreateTime));
+                            markDates.Add(DateTimeUtil.GetDateTime(data.CreateTime));
                         }
                     }
                     tempLine.ItemsSource = tempPoints;
@@ -357,7 +357,7 @@ namespace TempManage.WpfControls.Chart
                 _Report = report;
                 var _PlotModel = new PlotModel() { };
                 _PlotModel.Title = _Report.DeviceID + "-" + _Report.SerialID;
-                _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime); ;
+                _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime);
 
                 _PlotModel.Legends.Add(new OxyPlot.Legends.Legend() { LegendPlacement = OxyPlot.Legends.LegendPlacement.Outside, LegendPosition = OxyPlot.Legends.LegendPosition.TopRight, LegendOrientation = OxyPlot.Legends.LegendOrientation.Horizontal });
                 List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature1 > -1000).ToList();
@@ -422,11 +422,11 @@ namespace TempManage.WpfControls.Chart
                     List<DataPoint> tempPoints = new List<DataPoint>();
                     for (int i = 0; i < terminalDataList.Count; i++)
                     {
-                        TerminalData test = terminalDataList[i];
-                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(test.CreateTime), test.Temperature1 > -1000 ? AppServer.GetTemperature(test.Temperature1) : double.NaN));
-                        if (test.DataTypeID == DataType.Mark || test.DataTypeID == DataType.MarkAlarm)
+                        TerminalData data = terminalDataList[i];
+                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : double.NaN));
+                        if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
-                            markDates.Add(DateTimeUtil.GetDateTime(test.CreateTime));
+                            markDates.Add(DateTimeUtil.GetDateTime(data.CreateTime));
                         }
                     }
                     tempLine.ItemsSource = tempPoints;
