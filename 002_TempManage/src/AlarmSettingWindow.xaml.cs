@@ -138,7 +138,7 @@ namespace TempManage
                     LT2(true);
                     HT2(true);
                     // A stored limit of -1000 is shown as "0" in the box and not as the raw value.
-                    if (customCfg.L == -1000)
+                    if (customCfg.L == AppGlobal.InvalidateNumber)
                     {
                         txtLT.Text = "0";
                     }
@@ -171,7 +171,7 @@ namespace TempManage
                     ccbHT.IsChecked = true;
                     LT2(true);
                     HT2(true);
-                    if (customCfg.H == -1000)
+                    if (customCfg.H == AppGlobal.InvalidateNumber)
                     {
                         txtHT.Text = "0";
                     }
@@ -208,7 +208,7 @@ namespace TempManage
                     // Setting IsChecked from code does not raise Click, so ccbLT2_Click's guard
                     // does not run for this assignment.
                     ccbLT2.IsChecked = true;
-                    if (customCfg.L == -1000)
+                    if (customCfg.L == AppGlobal.InvalidateNumber)
                     {
                         txtLT2.Text = "0";
                     }
@@ -233,7 +233,7 @@ namespace TempManage
                 if (customCfg.H_Enable)
                 {
                     ccbHT2.IsChecked = true;
-                    if (customCfg.H == -1000)
+                    if (customCfg.H == AppGlobal.InvalidateNumber)
                     {
                         txtHT2.Text = "0";
                     }

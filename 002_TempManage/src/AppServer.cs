@@ -837,7 +837,7 @@ namespace TempManage
             {
                 return "--";
             }
-            else if (temperature > -1000)
+            else if (temperature > AppGlobal.InvalidateNumber)
             {
                 return GetTemperature(temperature).ToString("f1");
             }
@@ -866,7 +866,7 @@ namespace TempManage
             {
                 return "--";
             }
-            else if (humidity > -1000)
+            else if (humidity > AppGlobal.InvalidateNumber)
             {
                 return humidity.ToString("f1");
             }

@@ -145,8 +145,8 @@ namespace TempManage
             {
                 dc.TemperatureAlarmList[0] = new AlarmSetting(true, 2, true, 8, 0, -1000, 0, -1000);
                 dc.LCD = -1;
-                dc.TemperatureCalibration = -1000;
-                dc.HumidityCalibration = -1000;
+                dc.TemperatureCalibration = AppGlobal.InvalidateNumber;
+                dc.HumidityCalibration = AppGlobal.InvalidateNumber;
                 dc.Description = Properties.Resources.l_448;
             }
             else if (_Device.DType == DeviceType.TempU02A_N)
@@ -154,8 +154,8 @@ namespace TempManage
                 dc.TemperatureAlarmList[0] = new AlarmSetting(true, 2, true, 8, 0, 0, 0, 0);
                 dc.LogDay = 365;
                 dc.LCD = -1;
-                dc.TemperatureCalibration = -1000;
-                dc.HumidityCalibration = -1000;
+                dc.TemperatureCalibration = AppGlobal.InvalidateNumber;
+                dc.HumidityCalibration = AppGlobal.InvalidateNumber;
                 dc.Description = Properties.Resources.l_448;
             }
             else if (_Device.DType == DeviceType.VELTEVEX801_L40)
@@ -172,8 +172,8 @@ namespace TempManage
                 dc.TemperatureAlarmList[0] = new AlarmSetting(true, 2, true, 8, 0, -1000, 0, -1000);
                 dc.LogDay = 60;
                 dc.LCD = -1;
-                dc.TemperatureCalibration = -1000;
-                dc.HumidityCalibration = -1000;
+                dc.TemperatureCalibration = AppGlobal.InvalidateNumber;
+                dc.HumidityCalibration = AppGlobal.InvalidateNumber;
                 dc.Description = Properties.Resources.l_448;
             }
             else
@@ -513,7 +513,7 @@ namespace TempManage
 
                 labReportStopMode.Content = stopmode;
                 labReportDescription.Text = _Report.Description;
-                if (_Report.Datas.Where(a => a.Temperature > -1000).ToList().Count == 0)
+                if (_Report.Datas.Where(a => a.Temperature > AppGlobal.InvalidateNumber).ToList().Count == 0)
                 {
                     labReportBeginTime.Content = "--";
                     labReportEndTime.Content = "--";
@@ -719,13 +719,13 @@ namespace TempManage
         public bool IsAlarm(Report report, TerminalData data)
         {
             if (report == null || data == null) return false;
-            if (data.Temperature > -1000)
+            if (data.Temperature > AppGlobal.InvalidateNumber)
             {
                 if (data.Temperature > report.HT) return true;
                 if (data.Temperature < report.LT) return true;
             }
 
-            if (data.Humidity > -1000)
+            if (data.Humidity > AppGlobal.InvalidateNumber)
             {
                 if (data.Humidity > report.HH) return true;
                 if (data.Humidity < report.LH) return true;

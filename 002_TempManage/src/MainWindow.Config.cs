@@ -680,7 +680,7 @@ namespace TempManage
                 TemperatureAlarmList = window._AlarmSettingList;
                 if (TemperatureAlarmList != null && TemperatureAlarmList.Count > 0)
                 {
-                    if (TemperatureAlarmList[0].L_Enable && TemperatureAlarmList[0].L > -1000)
+                    if (TemperatureAlarmList[0].L_Enable && TemperatureAlarmList[0].L > AppGlobal.InvalidateNumber)
                     {
                         txtLT.Text = TemperatureAlarmList[0].L.ToString();
                         txtLT.IsEnabled = true;
@@ -690,7 +690,7 @@ namespace TempManage
                         txtLT.Text = "";
                         txtLT.IsEnabled = false;
                     }
-                    if (TemperatureAlarmList[0].H_Enable && TemperatureAlarmList[0].H > -1000)
+                    if (TemperatureAlarmList[0].H_Enable && TemperatureAlarmList[0].H > AppGlobal.InvalidateNumber)
                     {
                         txtHT.Text = TemperatureAlarmList[0].H.ToString();
                         txtHT.IsEnabled = true;
@@ -758,7 +758,7 @@ namespace TempManage
                 HumidityAlarmList = window._AlarmSettingList;
                 if (HumidityAlarmList != null && HumidityAlarmList.Count > 0)
                 {
-                    if (HumidityAlarmList[0].L_Enable && HumidityAlarmList[0].L > -1000)
+                    if (HumidityAlarmList[0].L_Enable && HumidityAlarmList[0].L > AppGlobal.InvalidateNumber)
                     {
                         txtLH.Text = HumidityAlarmList[0].L.ToString();
                         txtLH.IsEnabled = true;
@@ -768,7 +768,7 @@ namespace TempManage
                         txtLH.Text = "";
                         txtLH.IsEnabled = false;
                     }
-                    if (HumidityAlarmList[0].H_Enable && HumidityAlarmList[0].H > -1000)
+                    if (HumidityAlarmList[0].H_Enable && HumidityAlarmList[0].H > AppGlobal.InvalidateNumber)
                     {
                         txtHH.Text = HumidityAlarmList[0].H.ToString();
                         txtHH.IsEnabled = true;
@@ -793,7 +793,7 @@ namespace TempManage
                 if (TemperatureAlarmList1 != null && TemperatureAlarmList1.Count > 0)
                 {
 
-                    if (TemperatureAlarmList1[0].L_Enable && TemperatureAlarmList1[0].L > -1000)
+                    if (TemperatureAlarmList1[0].L_Enable && TemperatureAlarmList1[0].L > AppGlobal.InvalidateNumber)
                     {
                         txtExtLT.Text = TemperatureAlarmList1[0].L.ToString();
                         txtExtLT.IsEnabled = true;
@@ -803,7 +803,7 @@ namespace TempManage
                         txtExtLT.Text = "";
                         txtExtLT.IsEnabled = false;
                     }
-                    if (TemperatureAlarmList1[0].H_Enable && TemperatureAlarmList1[0].H > -1000)
+                    if (TemperatureAlarmList1[0].H_Enable && TemperatureAlarmList1[0].H > AppGlobal.InvalidateNumber)
                     {
                         txtExtHT.Text = TemperatureAlarmList1[0].H.ToString();
                         txtExtHT.IsEnabled = true;

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.IO.Ports;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using TempManage.Model;
 using TempManage.Utils;
 using WinForms = System.Windows.Forms;
 
@@ -212,7 +213,7 @@ namespace TempManage
 				{
 					layoutTempAlarmSetting.Visibility = Visibility.Visible;
 					Model.AlarmSetting item = config.TemperatureAlarmList[0];
-					if (item.H_Enable && item.H > -1000)
+					if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
 					{
 						txtHT.IsEnabled = true;
 						txtHT.Text = item.H.ToString();
@@ -224,7 +225,7 @@ namespace TempManage
 							delayTimeValue = item.H_DelayTime;
 						}
 					}
-					if (item.L_Enable && item.L > -1000)
+					if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
 					{
 						txtLT.IsEnabled = true;
 						txtLT.Text = item.L.ToString();
@@ -270,12 +271,12 @@ namespace TempManage
 				{
 					layoutHumidityAlarmSetting.Visibility = Visibility.Visible;
 					Model.AlarmSetting item = config.HumidityAlarmList[0];
-					if (item.H_Enable && item.H > -1000)
+					if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
 					{
 						txtHH.IsEnabled = true;
 						txtHH.Text = item.H.ToString();
 					}
-					if (item.L_Enable && item.L > -1000)
+					if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
 					{
 						txtLH.IsEnabled = true;
 						txtLH.Text = item.L.ToString();
@@ -311,12 +312,12 @@ namespace TempManage
 				{
 					layoutExtTempAlarmSetting.Visibility = Visibility.Visible;
 					Model.AlarmSetting item = config.TemperatureAlarmList1[0];
-					if (item.H_Enable && item.H > -1000)
+					if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
 					{
 						txtExtHT.IsEnabled = true;
 						txtExtHT.Text = item.H.ToString();
 					}
-					if (item.L_Enable && item.L > -1000)
+					if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
 					{
 						txtExtLT.IsEnabled = true;
 						txtExtLT.Text = item.L.ToString();
@@ -408,7 +409,7 @@ namespace TempManage
 				//温度补偿
 				txtTemperatureCalibration.IsEnabled = false;
 				layoutTemperatureCalibration.Visibility = Visibility.Collapsed;
-				if (config.TemperatureCalibration > -1000)
+				if (config.TemperatureCalibration > AppGlobal.InvalidateNumber)
 				{
 					layoutTemperatureCalibration.Visibility = Visibility.Visible;
 					txtTemperatureCalibration.IsEnabled = true;
@@ -417,7 +418,7 @@ namespace TempManage
 				//湿度补偿
 				txtHumidityCalibration.IsEnabled = false;
 				layoutHumidityCalibration.Visibility = Visibility.Collapsed;
-				if (config.HumidityCalibration > -1000)
+				if (config.HumidityCalibration > AppGlobal.InvalidateNumber)
 				{
 					layoutHumidityCalibration.Visibility = Visibility.Visible;
 					txtHumidityCalibration.IsEnabled = true;

@@ -621,7 +621,7 @@ namespace TempManage
                 }
 
                 //温度校准值
-                double temperatureCal = -1000;
+                double temperatureCal = AppGlobal.InvalidateNumber;
                 if (txtTemperatureCalibration.IsEnabled)
                 {
                     temperatureCal = Convert.ToDouble(txtTemperatureCalibration.Text);
@@ -644,7 +644,7 @@ namespace TempManage
                 }
 
                 //湿度校准值
-                double humidityCal = -1000;
+                double humidityCal = AppGlobal.InvalidateNumber;
                 if (txtHumidityCalibration.IsEnabled)
                 {
                     humidityCal = Convert.ToDouble(txtHumidityCalibration.Text);
@@ -719,11 +719,11 @@ namespace TempManage
 
                 deviceConfig.TemperatureUnit = rbtTemperatureUnit2.IsChecked == true ? 1 : 0;
 
-                double temperatureAlarmH = -1000, temperatureAlarmL = -1000;
+                double temperatureAlarmH = AppGlobal.InvalidateNumber, temperatureAlarmL = AppGlobal.InvalidateNumber;
                 if (layoutTempAlarmSetting.Visibility == Visibility.Visible)
                 {
-                    temperatureAlarmH = txtHT.IsEnabled ? Convert.ToDouble(txtHT.Text) : -1000;
-                    temperatureAlarmL = txtLT.IsEnabled ? Convert.ToDouble(txtLT.Text) : -1000;
+                    temperatureAlarmH = txtHT.IsEnabled ? Convert.ToDouble(txtHT.Text) : AppGlobal.InvalidateNumber;
+                    temperatureAlarmL = txtLT.IsEnabled ? Convert.ToDouble(txtLT.Text) : AppGlobal.InvalidateNumber;
                     if(this.TemperatureAlarmList.Count > 0)
                     {
                         this.TemperatureAlarmList[0].H = temperatureAlarmH;
@@ -741,11 +741,11 @@ namespace TempManage
                     }
                 }
 
-                double humidityAlarmH = -1000, humidityAlarmL = -1000;
+                double humidityAlarmH = AppGlobal.InvalidateNumber, humidityAlarmL = AppGlobal.InvalidateNumber;
                 if (layoutHumidityAlarmSetting.Visibility == Visibility.Visible)
                 {
-                    humidityAlarmH = txtHH.IsEnabled ? Convert.ToDouble(txtHH.Text) : -1000;
-                    humidityAlarmL = txtLH.IsEnabled ? Convert.ToDouble(txtLH.Text) : -1000;
+                    humidityAlarmH = txtHH.IsEnabled ? Convert.ToDouble(txtHH.Text) : AppGlobal.InvalidateNumber;
+                    humidityAlarmL = txtLH.IsEnabled ? Convert.ToDouble(txtLH.Text) : AppGlobal.InvalidateNumber;
                     if(this.HumidityAlarmList.Count > 0)
                     {
                         this.HumidityAlarmList[0].H = humidityAlarmH;
@@ -763,11 +763,11 @@ namespace TempManage
                     }
                 }
 
-                double extTempAlarmH = -1000, extTempAlarmL = -1000;
+                double extTempAlarmH = AppGlobal.InvalidateNumber, extTempAlarmL = AppGlobal.InvalidateNumber;
                 if (layoutExtTempAlarmSetting.Visibility == Visibility.Visible)
                 {
-                    extTempAlarmH = txtExtHT.IsEnabled ? Convert.ToDouble(txtExtHT.Text) : -1000;
-                    extTempAlarmL = txtExtLT.IsEnabled ? Convert.ToDouble(txtExtLT.Text) : -1000;
+                    extTempAlarmH = txtExtHT.IsEnabled ? Convert.ToDouble(txtExtHT.Text) : AppGlobal.InvalidateNumber;
+                    extTempAlarmL = txtExtLT.IsEnabled ? Convert.ToDouble(txtExtLT.Text) : AppGlobal.InvalidateNumber;
                     if(this.TemperatureAlarmList1.Count > 0)
                     {
                         this.TemperatureAlarmList1[0].H = extTempAlarmH;

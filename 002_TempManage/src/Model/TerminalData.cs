@@ -40,7 +40,7 @@ namespace TempManage.Model
             {
                 if(_Humidity < 0 || _Humidity > 100.0)
                 {
-                    return -1000;
+                    return AppGlobal.InvalidateNumber;
                 }
                 return _Humidity; 
             }
@@ -76,9 +76,9 @@ namespace TempManage.Model
             // Sets -1000 on all three measurement fields so that a new reading starts as "no
             // value". This matches the marker that the Humidity getter returns for out-of-range
             // input.
-            this.Temperature = -1000;
-            this.Humidity = -1000;
-            this.Temperature1 = -1000;
+            this.Temperature = AppGlobal.InvalidateNumber;
+            this.Humidity = AppGlobal.InvalidateNumber;
+            this.Temperature1 = AppGlobal.InvalidateNumber;
             this.DataTypeID = DataType.Normal;
             this.CreateTime = 0;
             this.IsDelete = 0;

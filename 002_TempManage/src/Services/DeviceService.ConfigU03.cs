@@ -33,7 +33,7 @@ namespace TempManage.Services
                 if (config.TemperatureAlarmList != null && config.TemperatureAlarmList.Count > 0)
                 {
                     AlarmSetting temp_alarm = config.TemperatureAlarmList[0];
-                    if (temp_alarm.H_Enable && temp_alarm.H > -1000)
+                    if (temp_alarm.H_Enable && temp_alarm.H > AppGlobal.InvalidateNumber)
                     {
                         short th = Convert.ToInt16(Math.Round(Convert.ToDouble(temp_alarm.H) * 10, 0));
                         writeData[4] = (byte)th;
@@ -41,7 +41,7 @@ namespace TempManage.Services
 
                         alarmDelayTime = (int)temp_alarm.H_DelayTime;
                     }
-                    if (temp_alarm.L_Enable && temp_alarm.L > -1000)
+                    if (temp_alarm.L_Enable && temp_alarm.L > AppGlobal.InvalidateNumber)
                     {
                         short tl = Convert.ToInt16(Math.Round(Convert.ToDouble(temp_alarm.L) * 10, 0));
                         writeData[6] = (byte)tl;
@@ -54,13 +54,13 @@ namespace TempManage.Services
                 {
                     AlarmSetting humi_alarm = config.HumidityAlarmList[0];
 
-                    if (humi_alarm.H_Enable && humi_alarm.H > -1000)
+                    if (humi_alarm.H_Enable && humi_alarm.H > AppGlobal.InvalidateNumber)
                     {
                         short hh = Convert.ToInt16(Math.Round(Convert.ToDouble(humi_alarm.H) * 10, 0));
                         writeData[8] = (byte)hh;
                         writeData[9] = (byte)(hh >> 8);
                     }
-                    if (humi_alarm.L_Enable && humi_alarm.L > -1000)
+                    if (humi_alarm.L_Enable && humi_alarm.L > AppGlobal.InvalidateNumber)
                     {
                         short hl = Convert.ToInt16(Math.Round(Convert.ToDouble(humi_alarm.L) * 10, 0));
                         writeData[10] = (byte)hl;

@@ -183,8 +183,8 @@ namespace TempManage.Services
                     }
                 }
                 config.LCD = -1;
-                config.TemperatureCalibration = -1000;
-                config.HumidityCalibration = -1000;
+                config.TemperatureCalibration = AppGlobal.InvalidateNumber;
+                config.HumidityCalibration = AppGlobal.InvalidateNumber;
                 _DeviceConfig = (DeviceConfig)config.Clone();
 
                 return this._DeviceConfig;

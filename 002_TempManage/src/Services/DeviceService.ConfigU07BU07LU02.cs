@@ -658,9 +658,9 @@ namespace TempManage.Services
 
                     config.LCD = -1; //lcd bit
                     //Temperature Calibration
-                    config.TemperatureCalibration = -1000;
+                    config.TemperatureCalibration = AppGlobal.InvalidateNumber;
                     //Humidity Calibration
-                    config.HumidityCalibration = -1000;
+                    config.HumidityCalibration = AppGlobal.InvalidateNumber;
                     //PDF Description --120
                     config.Description = "";
 
@@ -843,9 +843,9 @@ namespace TempManage.Services
                     }
                     config.LCD = -1; //lcd bit
                     //Temperature Calibration
-                    config.TemperatureCalibration = -1000;
+                    config.TemperatureCalibration = AppGlobal.InvalidateNumber;
                     //Humidity Calibration
-                    config.HumidityCalibration = -1000;
+                    config.HumidityCalibration = AppGlobal.InvalidateNumber;
 
                     _DeviceConfig = (DeviceConfig)config.Clone();
                     return _DeviceConfig;
@@ -953,9 +953,9 @@ namespace TempManage.Services
 
                     config.LCD = -1; //lcd bit
                     //Temperature Calibration
-                    config.TemperatureCalibration = -1000;
+                    config.TemperatureCalibration = AppGlobal.InvalidateNumber;
                     //Humidity Calibration
-                    config.HumidityCalibration = -1000;
+                    config.HumidityCalibration = AppGlobal.InvalidateNumber;
                     //PDF Description --120
                     config.Description = "";
 

@@ -398,7 +398,7 @@ namespace TempManage.Services
                     {
                         // -1000 is the default for every slot, so a sentinel sample that has no
                         // special code below keeps it.
-                        arrTemp[i] = -1000;
+                        arrTemp[i] = AppGlobal.InvalidateNumber;
                         // The two bytes are joined high byte first, so the string matches the
                         // sentinel list as written.
                         var value = BytesUtil.ToHexString(new byte[] { bufferData[i * 2 + 1], bufferData[i * 2] });
@@ -515,7 +515,7 @@ namespace TempManage.Services
 
                     for (int i = 0; i < bufferData.Length / 2; i++)
                     {
-                        arrRh[i] = -1000;
+                        arrRh[i] = AppGlobal.InvalidateNumber;
                         var value = BytesUtil.ToHexString(new byte[] { bufferData[i * 2 + 1], bufferData[i * 2] });
                         if (!defaultValueArr.Contains(value))
                         {
@@ -550,7 +550,7 @@ namespace TempManage.Services
                     {
                         // Without a humidity address every point's humidity is set to the -1000
                         // default.
-                        arrRh[i] = -1000;
+                        arrRh[i] = AppGlobal.InvalidateNumber;
                     }
                 }
 
@@ -638,7 +638,7 @@ namespace TempManage.Services
                     // the first temperature channel.
                     for (int i = 0; i < bufferData.Length / 2; i++)
                     {
-                        arrTemp1[i] = -1000;
+                        arrTemp1[i] = AppGlobal.InvalidateNumber;
                         var value = BytesUtil.ToHexString(new byte[] { bufferData[i * 2 + 1], bufferData[i * 2] });
                         if (!defaultValueArr.Contains(value))
                         {
@@ -944,7 +944,7 @@ namespace TempManage.Services
                         // method has no -1001 or -1002 codes.
                         if (dataArr[0] == 0xfe || dataArr[0] == 0xff && dataArr[1] == 0xff)
                         {
-                            arrTemp[i] = -1000;
+                            arrTemp[i] = AppGlobal.InvalidateNumber;
                         }
                         else
                         {
@@ -967,7 +967,7 @@ namespace TempManage.Services
                 {
                     for (int i = 0; i < DATA_Count; i++)
                     {
-                        arrRh[i] = -1000;
+                        arrRh[i] = AppGlobal.InvalidateNumber;
                     }
                 }
                 #endregion

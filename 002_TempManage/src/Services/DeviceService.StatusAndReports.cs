@@ -158,7 +158,7 @@ namespace TempManage.Services
 
                             if (MKT_buffer[0] == 0xfe || (MKT_buffer[0] == 0xff && MKT_buffer[1] == 0xff))
                             {
-                                report.MKT = -1000;
+                                report.MKT = AppGlobal.InvalidateNumber;
                             }
                             else
                             {
@@ -414,7 +414,7 @@ namespace TempManage.Services
 
                             if (t_buffer[0] == 0xfe || (t_buffer[0] == 0xff && t_buffer[1] == 0xff))
                             {
-                                temperatures[i] = -1000;
+                                temperatures[i] = AppGlobal.InvalidateNumber;
                             }
                             else
                             {
@@ -530,7 +530,7 @@ namespace TempManage.Services
                 {
                     for (int i = 0; i < DATA_Count; i++)
                     {
-                        humidities[i] = -1000;
+                        humidities[i] = AppGlobal.InvalidateNumber;
                     }
                 }
 
@@ -667,7 +667,7 @@ namespace TempManage.Services
                         TerminalData terminalData = new TerminalData();
                         terminalData.ID = i + 1;
                         terminalData.Temperature = temperatures[i];
-                        terminalData.Humidity = -1000;
+                        terminalData.Humidity = AppGlobal.InvalidateNumber;
                         terminalData.DataTypeID = DataType.Normal;
                         terminalData.CreateTime = beginTime;
                         terminalDatas.Add(terminalData);
@@ -903,7 +903,7 @@ namespace TempManage.Services
 
                                 if (t_buffer[0] == 0xfe || (t_buffer[0] == 0xff && t_buffer[1] == 0xff))
                                 {
-                                    temperatures[i] = -1000;
+                                    temperatures[i] = AppGlobal.InvalidateNumber;
                                 }
                                 else
                                 {
@@ -923,7 +923,7 @@ namespace TempManage.Services
                     {
                         for (int i = 0; i < DATA_Count; i++)
                         {
-                            humidities[i] = -1000;
+                            humidities[i] = AppGlobal.InvalidateNumber;
                         }
                     }
 

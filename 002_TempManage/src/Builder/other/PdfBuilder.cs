@@ -707,24 +707,24 @@ namespace TempManage.Builder.other
 					}
 					else
 					{
-						if (termianlData.Temperature > -1000.0)
+						if (termianlData.Temperature > AppGlobal.InvalidateNumber)
 						{
-							if (_Report.HT > -1000.0 && termianlData.Temperature > _Report.HT)
+							if (_Report.HT > AppGlobal.InvalidateNumber && termianlData.Temperature > _Report.HT)
 							{
 								pdfPCell2 = new PdfPCell(new Paragraph(AppServer.GetStringTemperature(termianlData.Temperature), fontStyleHt));
 							}
-							if (_Report.LT > -1000.0 && termianlData.Temperature < _Report.LT)
+							if (_Report.LT > AppGlobal.InvalidateNumber && termianlData.Temperature < _Report.LT)
 							{
 								pdfPCell2 = new PdfPCell(new Paragraph(AppServer.GetStringTemperature(termianlData.Temperature), fontStyleLt));
 							}
 						}
-						if (termianlData.Humidity > -1000.0)
+						if (termianlData.Humidity > AppGlobal.InvalidateNumber)
 						{
-							if (_Report.HH > -1000.0 && termianlData.Humidity > _Report.HH)
+							if (_Report.HH > AppGlobal.InvalidateNumber && termianlData.Humidity > _Report.HH)
 							{
 								pdfPCell3 = new PdfPCell(new Paragraph(AppServer.GetStringHumidity(termianlData.Humidity), fontStyleHt));
 							}
-							if (_Report.LH > -1000.0 && termianlData.Humidity < _Report.LH)
+							if (_Report.LH > AppGlobal.InvalidateNumber && termianlData.Humidity < _Report.LH)
 							{
 								pdfPCell3 = new PdfPCell(new Paragraph(AppServer.GetStringHumidity(termianlData.Humidity), fontStyleLt));
 							}

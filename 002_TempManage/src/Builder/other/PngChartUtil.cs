@@ -97,7 +97,7 @@ namespace TempManage.Builder.other
                 model.Series.Add(serialMarker);
                 List<System.DateTime> dts = new List<DateTime>() { };
 
-                var datas0 = _Report.Datas.Where(a => a.Temperature > -1000).ToList();
+                var datas0 = _Report.Datas.Where(a => a.Temperature > AppGlobal.InvalidateNumber).ToList();
                 if (datas0.Count > 0)
                 {
                     List<DataPoint> serial_items = new List<DataPoint>();
@@ -105,8 +105,8 @@ namespace TempManage.Builder.other
                     for (int j = 0; j < datas0.Count; j++)
                     {
                         var data = datas0[j];
-                        serial_items.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), (data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : double.NaN)));
-                        serial2_items.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), (data.Humidity > -1000 ? data.Humidity : double.NaN)));
+                        serial_items.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), (data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : double.NaN)));
+                        serial2_items.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), (data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : double.NaN)));
 
                         //记号数据
                         if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
@@ -122,7 +122,7 @@ namespace TempManage.Builder.other
                 {
                     foreach (var t in _Report.TemperatureAlarmList)
                     {
-                        if (t.L_Enable && t.L > -1000)
+                        if (t.L_Enable && t.L > AppGlobal.InvalidateNumber)
                         {
                             //低
                             var l1 = new LineAnnotation { Text = TempManage.Properties.Resources.l_062 + " : " + AppServer.GetShowStringTemperature(t.L, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(t.L), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash,TextMargin=490 };
@@ -133,7 +133,7 @@ namespace TempManage.Builder.other
                             }
                         }
 
-                        if (t.H_Enable && t.H > -1000)
+                        if (t.H_Enable && t.H > AppGlobal.InvalidateNumber)
                         {
                             //高
                             var l2 = new LineAnnotation { Text = TempManage.Properties.Resources.l_063 + " : " + AppServer.GetShowStringTemperature(t.H, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(t.H), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash,TextMargin= 490 };
@@ -150,12 +150,12 @@ namespace TempManage.Builder.other
                 {
                     foreach (var t in _Report.HumidityAlarmList)
                     {
-                        if (t.L_Enable && t.L > -1000)
+                        if (t.L_Enable && t.L > AppGlobal.InvalidateNumber)
                         {
                             var l1 = new LineAnnotation { Text = TempManage.Properties.Resources.l_064 + " : " + t.L + "%", YAxisKey = "RH", Y = t.L, Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 255), LineStyle = LineStyle.Dash, TextVerticalAlignment = VerticalAlignment.Bottom };
                             model.Annotations.Add(l1);
                         }
-                        if (t.H_Enable && t.H > -1000)
+                        if (t.H_Enable && t.H > AppGlobal.InvalidateNumber)
                         {
                             //高
                             var l2 = new LineAnnotation { Text = TempManage.Properties.Resources.l_065 + " : " + t.H + "%", YAxisKey = "RH", Y = t.H, Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 255), LineStyle = LineStyle.Dash, TextVerticalAlignment = VerticalAlignment.Bottom };
@@ -205,21 +205,21 @@ namespace TempManage.Builder.other
                 {
                     foreach (var t in _Report.TemperatureAlarmList)
                     {
-                        if (t.L_Enable && t.L > -1000 && t.L < tMin)
+                        if (t.L_Enable && t.L > AppGlobal.InvalidateNumber && t.L < tMin)
                         {
                             tMin = t.L;
                         }
-                        if (t.H_Enable && t.H > -1000 && t.H > tMax)
+                        if (t.H_Enable && t.H > AppGlobal.InvalidateNumber && t.H > tMax)
                         {
                             tMax = t.H;
                         }
                     }
                 }
-                if (tMin == -1000)
+                if (tMin == AppGlobal.InvalidateNumber)
                 {
                     tMin = double.NaN;
                 }
-                if (tMax == -1000)
+                if (tMax == AppGlobal.InvalidateNumber)
                 {
                     tMax = double.NaN;
                 }

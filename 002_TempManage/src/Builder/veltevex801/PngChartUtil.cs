@@ -81,7 +81,7 @@ namespace TempManage.Builder.veltevex801
                 thisModel.Series.Add(markSeries);
 
                 List<DateTime> markTimes = new List<DateTime>();
-                var datas = _Report.Datas.Where(a => a.Temperature > -1000).ToList();
+                var datas = _Report.Datas.Where(a => a.Temperature > AppGlobal.InvalidateNumber).ToList();
                 if (datas.Count > 0)
                 {
                     List<DataPoint> ItemsSource = new List<DataPoint>();
@@ -90,9 +90,9 @@ namespace TempManage.Builder.veltevex801
                     {
                         var item = datas[i];
 
-                        ItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature > -1000 ? AppServer.GetTemperature(item.Temperature) : (double.NaN)));
+                        ItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(item.Temperature) : (double.NaN)));
 
-                        HumidityItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Humidity > -1000 ? item.Humidity : (double.NaN)));
+                        HumidityItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Humidity > AppGlobal.InvalidateNumber ? item.Humidity : (double.NaN)));
 
                         if (item.DataTypeID == DataType.Mark || item.DataTypeID == DataType.MarkAlarm)
                             markTimes.Add(DateTimeUtil.GetDateTime(item.CreateTime));
@@ -108,7 +108,7 @@ namespace TempManage.Builder.veltevex801
                 {
                     foreach (var item in _Report.TemperatureAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMax = new LineAnnotation() { Text = Properties.Resources.l_062 + " : " + AppServer.GetShowStringTemperature(item.L, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(item.L), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash , TextMargin = 490 };
 
@@ -120,7 +120,7 @@ namespace TempManage.Builder.veltevex801
                             }
                         }
 
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMin = new LineAnnotation() { Text = Properties.Resources.l_063 + " : " + AppServer.GetShowStringTemperature(item.H, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(item.H), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash , TextMargin = 490 };
 
@@ -138,14 +138,14 @@ namespace TempManage.Builder.veltevex801
                 {
                     foreach (var item in _Report.HumidityAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMax = new LineAnnotation() { Text = Properties.Resources.l_064 + " : " + item.L + "%", YAxisKey = "RH", Y = item.L, Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 255), LineStyle = LineStyle.Dash, TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom };
 
                             thisModel.Annotations.Add(lineMax);
                         }
 
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMin = new LineAnnotation() { Text = Properties.Resources.l_065 + " : " + item.H + "%", YAxisKey = "RH", Y = item.H, Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 255), LineStyle = LineStyle.Dash, TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom };
 
@@ -205,7 +205,7 @@ namespace TempManage.Builder.veltevex801
                 {
                     foreach (var item in _Report.TemperatureAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             if (item.L < min)
                             {
@@ -213,7 +213,7 @@ namespace TempManage.Builder.veltevex801
                             }
                         }
 
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             if (item.H > max)
                             {
@@ -223,11 +223,11 @@ namespace TempManage.Builder.veltevex801
                     }
                 }
 
-                if (min == -1000)
+                if (min == AppGlobal.InvalidateNumber)
                 {
                     min = Double.NaN;
                 }
-                if (max == -1000)
+                if (max == AppGlobal.InvalidateNumber)
                 {
                     max = Double.NaN;
                 }
@@ -306,7 +306,7 @@ namespace TempManage.Builder.veltevex801
                 thisModel.Series.Add(markSeries);
 
                 List<DateTime> markTimes = new List<DateTime>();
-                var datas = _Report.Datas.Where(a => a.Temperature1 > -1000).ToList();
+                var datas = _Report.Datas.Where(a => a.Temperature1 > AppGlobal.InvalidateNumber).ToList();
                 if (datas.Count > 0)
                 {
                     List<DataPoint> ItemsSource = new List<DataPoint>();
@@ -314,7 +314,7 @@ namespace TempManage.Builder.veltevex801
                     {
                         var item = datas[i];
 
-                        ItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature1 > -1000 ? AppServer.GetTemperature(item.Temperature1) : (double.NaN)));
+                        ItemsSource.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(item.CreateTime), item.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(item.Temperature1) : (double.NaN)));
 
                         if (item.DataTypeID == DataType.Mark || item.DataTypeID == DataType.MarkAlarm)
                             markTimes.Add(DateTimeUtil.GetDateTime(item.CreateTime));
@@ -328,7 +328,7 @@ namespace TempManage.Builder.veltevex801
                 {
                     foreach (var item in _Report.TemperatureAlarmList1)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMax = new LineAnnotation() { Text = Properties.Resources.l_062 + " : " + AppServer.GetShowStringTemperature(item.L, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(item.L), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash, TextMargin = 490 };
 
@@ -340,7 +340,7 @@ namespace TempManage.Builder.veltevex801
                             }
                         }
 
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             LineAnnotation lineMin = new LineAnnotation() { Text = Properties.Resources.l_063 + " : " + AppServer.GetShowStringTemperature(item.H, _Report.TemperatureUnit), YAxisKey = "Temp", Y = AppServer.GetTemperature(item.H), Type = LineAnnotationType.Horizontal, Color = OxyColor.FromRgb(0, 0, 0), LineStyle = LineStyle.Dash, TextMargin = 490 };
 
@@ -405,7 +405,7 @@ namespace TempManage.Builder.veltevex801
                 {
                     foreach (var item in _Report.TemperatureAlarmList1)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             if (item.L < min)
                             {
@@ -413,7 +413,7 @@ namespace TempManage.Builder.veltevex801
                             }
                         }
 
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             if (item.H > max)
                             {
@@ -423,11 +423,11 @@ namespace TempManage.Builder.veltevex801
                     }
                 }
 
-                if (min == -1000)
+                if (min == AppGlobal.InvalidateNumber)
                 {
                     min = Double.NaN;
                 }
-                if (max == -1000)
+                if (max == AppGlobal.InvalidateNumber)
                 {
                     max = Double.NaN;
                 }

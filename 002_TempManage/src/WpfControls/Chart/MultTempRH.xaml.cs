@@ -154,15 +154,15 @@ namespace TempManage.WpfControls.Chart
                         TerminalData data = report.Datas[i];
                         if (ShowUnit == 1)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : Double.NaN));
                         }
                         else if (ShowUnit == 2)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
                         }
                         else
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
                         }
                     }
                     templine1.ItemsSource = datas;
@@ -190,15 +190,15 @@ namespace TempManage.WpfControls.Chart
                         TerminalData data = report.Datas[i];
                         if (ShowUnit == 1)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : Double.NaN));
                         }
                         else if (showUnit == 2)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
                         }
                         else
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
                         }
                     }
                     templine2.ItemsSource = datas;
@@ -226,15 +226,15 @@ namespace TempManage.WpfControls.Chart
                         TerminalData data = report.Datas[i];
                         if (ShowUnit == 1)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : Double.NaN));
                         }
                         else if (showUnit == 2)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
                         }
                         else
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
                         }
                     }
                     templine3.ItemsSource = datas;
@@ -262,15 +262,15 @@ namespace TempManage.WpfControls.Chart
                         TerminalData data = report.Datas[i];
                         if (ShowUnit == 1)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : Double.NaN));
                         }
                         else if (showUnit == 2)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
                         }
                         else
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
                         }
                     }
                     templine4.ItemsSource = datas;
@@ -298,15 +298,15 @@ namespace TempManage.WpfControls.Chart
                         TerminalData data = report.Datas[i];
                         if (ShowUnit == 1)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : Double.NaN));
                         }
                         else if (showUnit == 2)
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : Double.NaN));
                         }
                         else
                         {
-                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
+                            datas.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : Double.NaN));
                         }
                     }
                     templine6.ItemsSource = datas;

@@ -42,7 +42,7 @@ namespace TempManage.WpfControls.Chart
                 _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime);
 
                 _PlotModel.Legends.Add(new OxyPlot.Legends.Legend() { LegendPlacement = OxyPlot.Legends.LegendPlacement.Outside, LegendPosition = OxyPlot.Legends.LegendPosition.TopRight, LegendOrientation = OxyPlot.Legends.LegendOrientation.Horizontal });
-                List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature > -1000).ToList();
+                List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature > AppGlobal.InvalidateNumber).ToList();
                 if (terminalDataList.Count == 0)
                 {
                     _PlotModel.Series.Clear();
@@ -122,8 +122,8 @@ namespace TempManage.WpfControls.Chart
                     for (int i = 0; i < terminalDataList.Count; i++)
                     {
                         TerminalData data = terminalDataList[i];
-                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > -1000 ? AppServer.GetTemperature(data.Temperature) : double.NaN));
-                        humidityPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > -1000 ? data.Humidity : double.NaN));
+                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature) : double.NaN));
+                        humidityPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Humidity > AppGlobal.InvalidateNumber ? data.Humidity : double.NaN));
                         if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
                             markDates.Add(DateTimeUtil.GetDateTime(data.CreateTime));
@@ -139,7 +139,7 @@ namespace TempManage.WpfControls.Chart
                 {
                     foreach (var item in _Report.TemperatureAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             //低温报警
                             LineAnnotation LineAnnotation1 = new LineAnnotation();
@@ -157,7 +157,7 @@ namespace TempManage.WpfControls.Chart
                                 LineAnnotation1.TextMargin = 760;
                             }
                         }
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             //高温报警
                             LineAnnotation LineAnnotation2 = new LineAnnotation();
@@ -184,7 +184,7 @@ namespace TempManage.WpfControls.Chart
                 {
                     foreach (var item in _Report.HumidityAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             //低湿报警
                             LineAnnotation LineAnnotation1 = new LineAnnotation();
@@ -197,7 +197,7 @@ namespace TempManage.WpfControls.Chart
                             LineAnnotation1.TextVerticalAlignment = OxyPlot.VerticalAlignment.Bottom;
                             _PlotModel.Annotations.Add(LineAnnotation1);
                         }
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             //高湿报警
                             LineAnnotation LineAnnotation2 = new LineAnnotation();
@@ -309,18 +309,18 @@ namespace TempManage.WpfControls.Chart
                 {
                     foreach (var item in _Report.TemperatureAlarmList)
                     {
-                        if (item.L_Enable && item.L > -1000 && item.L < minT)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber && item.L < minT)
                         {
                             minT = item.L;
                         }
-                        if (item.H_Enable && item.H > -1000 && item.H > maxT)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber && item.H > maxT)
                         {
                             maxT = item.H;
                         }
                     }
                 }
-                if (minT == -1000) { minT = double.NaN; }
-                if (maxT == -1000) { maxT = double.NaN; }
+                if (minT == AppGlobal.InvalidateNumber) { minT = double.NaN; }
+                if (maxT == AppGlobal.InvalidateNumber) { maxT = double.NaN; }
                 if (!double.IsNaN(maxT) && !double.IsNaN(minT))
                 {
                     var diffT = Math.Abs(maxT - minT);
@@ -360,7 +360,7 @@ namespace TempManage.WpfControls.Chart
                 _PlotModel.Subtitle = _AppServer.GetDateTime(_Report.BeginTime) + " - " + _AppServer.GetDateTime(_Report.EndTime);
 
                 _PlotModel.Legends.Add(new OxyPlot.Legends.Legend() { LegendPlacement = OxyPlot.Legends.LegendPlacement.Outside, LegendPosition = OxyPlot.Legends.LegendPosition.TopRight, LegendOrientation = OxyPlot.Legends.LegendOrientation.Horizontal });
-                List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature1 > -1000).ToList();
+                List<TerminalData> terminalDataList = _Report.Datas.Where(a => a.Temperature1 > AppGlobal.InvalidateNumber).ToList();
                 if (terminalDataList.Count == 0)
                 {
                     _PlotModel.Series.Clear();
@@ -423,7 +423,7 @@ namespace TempManage.WpfControls.Chart
                     for (int i = 0; i < terminalDataList.Count; i++)
                     {
                         TerminalData data = terminalDataList[i];
-                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > -1000 ? AppServer.GetTemperature(data.Temperature1) : double.NaN));
+                        tempPoints.Add(DateTimeAxis.CreateDataPoint(DateTimeUtil.GetDateTime(data.CreateTime), data.Temperature1 > AppGlobal.InvalidateNumber ? AppServer.GetTemperature(data.Temperature1) : double.NaN));
                         if (data.DataTypeID == DataType.Mark || data.DataTypeID == DataType.MarkAlarm)
                         {
                             markDates.Add(DateTimeUtil.GetDateTime(data.CreateTime));
@@ -438,7 +438,7 @@ namespace TempManage.WpfControls.Chart
                 {
                     foreach (var item in _Report.TemperatureAlarmList1)
                     {
-                        if (item.L_Enable && item.L > -1000)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber)
                         {
                             //低温报警
                             LineAnnotation LineAnnotation1 = new LineAnnotation();
@@ -456,7 +456,7 @@ namespace TempManage.WpfControls.Chart
                                 LineAnnotation1.TextMargin = 760;
                             }
                         }
-                        if (item.H_Enable && item.H > -1000)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber)
                         {
                             //高温报警
                             LineAnnotation LineAnnotation2 = new LineAnnotation();
@@ -573,18 +573,18 @@ namespace TempManage.WpfControls.Chart
                 {
                     foreach (var item in _Report.TemperatureAlarmList1)
                     {
-                        if (item.L_Enable && item.L > -1000 && item.L < minT)
+                        if (item.L_Enable && item.L > AppGlobal.InvalidateNumber && item.L < minT)
                         {
                             minT = item.L;
                         }
-                        if (item.H_Enable && item.H > -1000 && item.H > maxT)
+                        if (item.H_Enable && item.H > AppGlobal.InvalidateNumber && item.H > maxT)
                         {
                             maxT = item.H;
                         }
                     }
                 }
-                if (minT == -1000) { minT = double.NaN; }
-                if (maxT == -1000) { maxT = double.NaN; }
+                if (minT == AppGlobal.InvalidateNumber) { minT = double.NaN; }
+                if (maxT == AppGlobal.InvalidateNumber) { maxT = double.NaN; }
                 if (!double.IsNaN(maxT) && !double.IsNaN(minT))
                 {
                     var diffT = Math.Abs(maxT - minT);
