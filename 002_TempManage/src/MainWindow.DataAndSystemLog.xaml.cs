@@ -549,11 +549,7 @@ namespace TempManage
                     }
                     catch (Exception)
                     {
-                        this.Dispatcher.BeginInvoke((Action)(() =>
-                        {
-                            this._loading.Visibility = Visibility.Hidden;
-                            MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
-                        }));
+                        this.Dispatcher.BeginInvoke((Action)(() => ShowExportError(Properties.Resources.l_192)));
                         return;
                     }
                     this.Dispatcher.BeginInvoke((Action)(() =>
@@ -571,7 +567,7 @@ namespace TempManage
                             }
                             catch (Exception)
                             {
-                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                ShowExportError(Properties.Resources.l_192);
                                 return;
                             }
                             try
@@ -655,7 +651,7 @@ namespace TempManage
                             }
                             catch (Exception)
                             {
-                                MessageBox.Show(Properties.Resources.l_192, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
+                                ShowExportError(Properties.Resources.l_192);
                                 return;
                             }
                             try
