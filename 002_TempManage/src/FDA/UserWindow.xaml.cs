@@ -130,7 +130,7 @@ namespace TempManage.FDA
             bool result = false;
             if (_User == null)
             {
-                if (!Regex.IsMatch(txtPassword.Password.ToString(), "^(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}$", RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace))
+                if (!Regex.IsMatch(txtPassword.Password.ToString(), @"\A(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}\z", RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace))
                 {
                     MessageBox.Show(Properties.Resources.l_319, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                     return;
@@ -169,7 +169,7 @@ namespace TempManage.FDA
                 _User.Job = string.IsNullOrEmpty(txtJob.Text.ToString()) ? "" : txtJob.Text.ToString();
                 if (ccbIsUpdatePassword.IsChecked.GetValueOrDefault())
                 {
-                    if (!Regex.IsMatch(txtPassword.Password.ToString(), "^(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}$", RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace))
+                    if (!Regex.IsMatch(txtPassword.Password.ToString(), @"\A(?=.*[0-9])(?=.*[a-zA-Z]).{6,15}\z", RegexOptions.Multiline | RegexOptions.IgnorePatternWhitespace))
                     {
                         MessageBox.Show(Properties.Resources.l_319, Properties.Resources.l_146, MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.None, MessageBoxOptions.ServiceNotification);
                         return;
