@@ -422,7 +422,7 @@ namespace TempManage
                 }
                 if (cbbSystemLog_UserName.SelectedIndex > 0)
                 {
-                    whr += (string.IsNullOrEmpty(whr) ? "" : " and") + " UserID = " + (cbbSystemLog_UserName.SelectedIndex).ToString();
+                    whr += (string.IsNullOrEmpty(whr) ? "" : " and") + " UserID = " + GetUserList()[cbbSystemLog_UserName.SelectedIndex - 1].ID.ToString();
                 }
                 var list = AppServer._FdaDbService.GetSystemLogs(SystemLog_PageIndex, SystemLog_PageSize, SystemLog_BeginTime, SystemLog_EndTime, whr, out SystemLog_TotalCount);
                 dgSystemLog.ItemsSource = list.Select(a => new

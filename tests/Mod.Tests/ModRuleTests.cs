@@ -147,6 +147,15 @@ namespace ModTests
         }
 
         [Fact]
+        public void PickingUpAPlayerStorageThatStillHoldsItemsIsRefused()
+        {
+            var game = new ModGame();
+            TileEntityLootContainer chest = game.Chest(2, Stack(Wood, 1));
+            WELDAZO.Functions.BlockCmd.ExecuteTakeCmd(0, chest.worldPos, default(BlockValue), game.Player);
+            Assert.Equal(new[] { "ttPlayerStorageNotEmpty" }, game.Player.tooltips);
+        }
+
+        [Fact]
         public void GameStartCreatesTheBroadcastManagerAndWorldUnloadCleansItUp()
         {
             var game = new ModGame();

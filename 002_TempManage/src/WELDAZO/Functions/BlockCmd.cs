@@ -4,7 +4,7 @@ namespace WELDAZO.Functions
     {
         /// <summary>
         /// Picks a block up into the player's inventory after a timed hold. Damage and non-empty
-        /// secure storage are checked before the timer starts, and damage is checked again when it
+        /// storage are checked before the timer starts, and damage is checked again when it
         /// finishes.
         /// </summary>
         public static void ExecuteTakeCmd(int clusterIdx, Vector3i blockPos, BlockValue blockValue, EntityPlayerLocal player, float takeDelay = 2f, ItemValue itemValue = null)
@@ -18,11 +18,11 @@ namespace WELDAZO.Functions
             World world = GameManager.Instance.World;
             TileEntity te = world.GetTileEntity(clusterIdx, blockPos);
 
-            // Only secure loot containers must be empty. Other tile entities can be taken with
-            // their contents.
-            if (te is TileEntitySecureLootContainer tileEntitySecureLootContainer)
+            // Loot containers, secure or not, must be empty, as their contents do not go with the
+            // item.
+            if (te is TileEntityLootContainer tileEntityLootContainer)
             {
-                if (!tileEntitySecureLootContainer.IsEmpty())
+                if (!tileEntityLootContainer.IsEmpty())
                 {
                     GameManager.ShowTooltip(player, Localization.Get("ttPlayerStorageNotEmpty"), string.Empty, "ui_denied");
                     return;
